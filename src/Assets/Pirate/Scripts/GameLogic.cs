@@ -170,7 +170,7 @@ public class GameLogic : MonoBehaviour {
 		
 		var sandstorm = Camera.main.transform.FindChild("Camera_Effects");
 		
-		if (GameSettings.Instance.SandstormQuality == QualitySandstorm.QS_On) {
+		if (GameSettings.Instance.SandstormQuality == QualitySandStorm.QSS_Full) {
 			if (sandstorm) sandstorm.gameObject.SetActive(true);
 		} else {
 			if (sandstorm) sandstorm.gameObject.SetActive(false);

@@ -23,7 +23,7 @@ public class VoiceEmitter : MonoBehaviour {
 			FMOD.Studio.ATTRIBUTES_3D atr = FMOD.Studio.UnityUtil.to3DAttributes(Camera.main.gameObject);
 			GUIEvent.set3DAttributes(atr);
 			ParameterInstance pi = null;
-			GUIEvent.getParameter("Voice", ref pi);
+			GUIEvent.getParameter("Voice", out pi);
 			pi.setValue((float)value + 0.5f);
 			GUIEvent.setVolume(PlayerProfile.Instance.VoiceVolume);
 			GUIEvent.start();

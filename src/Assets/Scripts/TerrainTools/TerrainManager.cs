@@ -446,6 +446,8 @@ public class TerrainManager : MonoBehaviour {
 					}
 					zpos += referenceSize.y;
 				}
+
+				CreateTrees(td);
 			}
 			else
 			{

@@ -81,7 +81,7 @@ public class MenuLogic : MonoBehaviour
         switch (GameSettings.Instance.lastEvent)
         {
             case GameSettings.LastEvent.Menu:
-                OnShowMenu(MainMenu);
+                OnShowMenu(shouldstartWithLanguageSelector ? LanguageSelectorMenu : MainMenu);
                 break;
             case GameSettings.LastEvent.Career:
                 OnShowMenu(CarrerMenu);

@@ -1,0 +1,9 @@
+public enum GameState
+{
+	Starting,
+	Racing,
+	Running,
+	Paused,
+	Ending,
+	Ended
+}

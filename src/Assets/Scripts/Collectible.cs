@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public delegate void CollectibleHitHandler(Collectible m, Driver driver);
+
+/// <summary>
+/// A pin of the collector mode: tells who picked it up while racing; nearestAI is the driver heading for it.
+/// </summary>
+public class Collectible : MonoBehaviour
+{
+    public Driver nearestAI;
+
+    public event CollectibleHitHandler CollectibleHandler;
+
+    void OnTriggerEnter(Collider other)
+    {
+        if (GameLogic.Instance.GameState != GameState.Racing)
+            return;
+
+        Driver driver = other.GetComponentInParent<Driver>();
+        if (driver == null)
+            return;
+
+        if (CollectibleHandler != null)
+            CollectibleHandler(this, driver);
+    }
+}

@@ -1,0 +1,5 @@
+public enum DriverType
+{
+	Human,
+	Computer
+}

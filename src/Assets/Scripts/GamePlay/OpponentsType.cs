@@ -1,0 +1,6 @@
+public enum OpponentsType
+{
+	None,
+	Same,
+	Random
+}

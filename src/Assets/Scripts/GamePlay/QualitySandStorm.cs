@@ -1,0 +1,5 @@
+public enum QualitySandStorm
+{
+	QSS_None,
+	QSS_Full
+}

@@ -1,0 +1,6 @@
+public enum QualityShader
+{
+	QS_Simple,
+	QS_RimsDisabled,
+	QS_Full
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[System.Serializable]
+public class ShopItem
+{
+    public int Prize;
+    public Text PrizeLabel;
+    public Text CurrencyLabel;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class TimeRange
+{
+    public float min;
+    public float max;
+}

@@ -1,0 +1,6 @@
+public enum eDialogButton
+{
+	Ok,
+	Cancel,
+	Cancel_Ok
+}
