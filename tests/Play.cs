@@ -11,6 +11,7 @@ using Xunit;
 static class Play
 {
     public static string Prefs;
+    public static StringWriter Log;
 
     /// <summary>A fresh start: no profile singletons, a new PlayerPrefs file, MenuScene loaded.</summary>
     public static void Start(string prefs = null)
@@ -19,6 +20,8 @@ static class Play
         if (prefs == null) File.Delete(Prefs);
         foreach (Type t in new[] { typeof(PlayerProfile), typeof(GameSettings), typeof(CareerSettings) })
             t.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Log = new StringWriter();
+        Console.SetOut(Log);
         Host.Start(Prefs);
     }
 
@@ -35,9 +38,15 @@ static class Play
         if (step.Count > 0) Host.Run(step.ToArray());
     }
 
-    public static GameObject Find(string name)
+    /// <summary>What the screen step prints.</summary>
+    public static string Screen() { return Host.Screen(); }
+
+    /// <summary>A scene object by name, or by a path "parent/child" from a named object.</summary>
+    public static GameObject Find(string path)
     {
-        return Resources.FindObjectsOfTypeAll<Transform>().Select(t => t.gameObject).First(g => g.name == name);
+        string[] parts = path.Split('/', 2);
+        GameObject go = Resources.FindObjectsOfTypeAll<Transform>().Select(t => t.gameObject).First(g => g.name == parts[0]);
+        return parts.Length == 1 ? go : go.transform.Find(parts[1]).gameObject;
     }
 
     public static T Script<T>() where T : UnityEngine.Object

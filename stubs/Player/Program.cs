@@ -168,7 +168,7 @@ public static class Host
         foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
             b.AppendLine(t.name + ": " + t.text);
         var panels = Resources.FindObjectsOfTypeAll<Transform>().Select(t => t.gameObject)
-            .Where(g => g.activeInHierarchy && (g.name.Contains("Menu") || g.name.Contains("Panel") || g.name.Contains("Selector")))
+            .Where(g => g.activeInHierarchy && g.GetComponent<Text>() == null && new[] { "Menu", "Panel", "Selector", "Lock" }.Any(g.name.Contains))
             .Select(g => g.name);
         b.AppendLine("panels: " + string.Join(", ", panels));
         return b.ToString();

@@ -175,7 +175,7 @@ public static partial class Scenes
 
         GameObject quick = Make("QuickRaceMenu", root.transform, typeof(QuickRace));
         Title("quickrace.title", quick.transform);
-        Fill(quick.GetComponent<QuickRace>());
+        Fill(quick.GetComponent<QuickRace>(), 7);
 
         GameObject garage = Make("GarageMenu", root.transform, typeof(Garage));
         Garage g = garage.GetComponent<Garage>();
@@ -199,7 +199,7 @@ public static partial class Scenes
         c.GameOver = Make("GameOverPanel", credits.transform);
         Title("credits.gameover", c.GameOver.transform);
         c.Header = header.gameObject;
-        Fill(c);
+        Fill(c).scrollbar.value = 1f;
 
         MenuLogic logic = root.AddComponent<MenuLogic>();
         logic.MainMenu = main;
@@ -244,7 +244,6 @@ public static partial class Scenes
     static GameObject Vehicle(VehicleInfo info)
     {
         GameObject car = Make(info.Id, null);
-        car.SetActive(false);
         car.AddComponent<Rigidbody>().mass = 1200f;
         car.AddComponent<BoxCollider>().size = new Vector3(2f, 1.2f, 4f);
         CarControl control = car.AddComponent<CarControl>();

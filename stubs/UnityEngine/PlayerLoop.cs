@@ -273,7 +273,11 @@ namespace UnityEngine
         /// <summary>Clears the whole engine state: no scene, no prefabs, time at zero.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in GameObject.scene.ToList()) go.destroyed = true;
+            foreach (GameObject go in GameObject.scene.ToList())
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             GameObject.scene.Clear();
             prefabs.Clear();
             scenes.Clear();

@@ -1,17 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// The one door to FMOD Studio: makes event instances by path, and plays a random track of its
-/// music pool at the music volume.
+/// The one door to FMOD Studio: makes event instances by path, and starts the music.
 /// </summary>
 public class SoundManager : MonoBehaviour
 {
     private static SoundManager instance;
 
-    public string[] MusicPool = new string[0];
-
     private FMOD.Studio.System system;
-    private FMOD.Studio.EventInstance music;
 
     public static SoundManager Instance
     {
@@ -53,41 +49,13 @@ public class SoundManager : MonoBehaviour
         return eventInstance;
     }
 
+    // the music its MusicEmitter picks from its pool: random or the next track, by the profile
     public void PlayRandomMusicFromPool()
     {
-        StopMusic();
-        if (MusicPool.Length == 0)
+        MusicEmitter emitter = GetComponent<MusicEmitter>();
+        if (emitter != null)
         {
-            return;
-        }
-        music = GetEvent(MusicPool[Random.Range(0, MusicPool.Length)]);
-        if (music != null)
-        {
-            music.setVolume(PlayerProfile.Instance.MusicVolume);
-            music.start();
-        }
-    }
-
-    private void Update()
-    {
-        if (music != null)
-        {
-            music.setVolume(PlayerProfile.Instance.MusicVolume);
-        }
-    }
-
-    private void OnDestroy()
-    {
-        StopMusic();
-    }
-
-    private void StopMusic()
-    {
-        if (music != null)
-        {
-            music.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
-            music.release();
-            music = null;
+            emitter.OnGameStateChanged(GameState.Starting);
         }
     }
 }

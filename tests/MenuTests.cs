@@ -1,0 +1,262 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests
+{
+    static void ToMainMenu()
+    {
+        Play.Start();
+        Play.Steps("click LanguageSelector.OnSelect click MenuLogic.OnBackMenu");
+    }
+
+    [Fact]
+    public void MainMenuOpensEachMenuGoesBackAndStartsTheGame()
+    {
+        ToMainMenu();
+        MenuLogic logic = Play.Script<MenuLogic>();
+        Assert.Equal("Menu/bg01", logic.BG_Image.sprite.name);
+        foreach (GameObject menu in new[] { logic.OptionsMenu, logic.CarrerMenu, logic.QuickRaceMenu, logic.CreditsMenu })
+        {
+            Play.Steps("click MenuLogic.OnShowMenu " + menu.name);
+            Assert.True(menu.activeSelf);
+            Assert.False(logic.MainMenu.activeSelf);
+            Play.Steps("key Escape");
+            Assert.True(logic.MainMenu.activeSelf);
+            Assert.False(menu.activeSelf);
+        }
+        Play.Steps("click MenuLogic.OnGetMore wait 0.2 click MenuLogic.OnStartGame wait 0.6");
+        Assert.Contains("Flurry event: Show More Games", Play.Log.ToString());
+        Assert.Equal("LoadingScene", Application.loadedLevelName);
+        Assert.Equal(1, GameSettings.Instance.lastMenuImage);
+
+        // back in the menu, it asks for an interstitial and shows the next background
+        PlayerLoop.LoadScene("MenuScene");
+        PlayerLoop.Frame();
+        Assert.Contains("load interstitial -> False", Play.Log.ToString());
+        Assert.Equal("Menu/bg02", Play.Script<MenuLogic>().BG_Image.sprite.name);
+    }
+
+    [Fact]
+    public void FirstStartOpensTheLanguageSelectorAndSwitchingRelabelsAndIsSaved()
+    {
+        Play.Start();
+        Assert.True(Play.Find("LanguageSelectorMenu").activeSelf);
+        Assert.False(Play.Find("BottomLeftButton").activeSelf);
+        Play.Steps("click LanguageSelector.SwitchLanguage 1 click LanguageSelector.OnSelect");
+        Assert.Contains("language.title: SPRACHE", Play.Screen());
+        Play.Start(Play.Prefs);
+        Assert.Equal("de", PlayerProfile.Instance.Locale);
+        Assert.True(Play.Find("MainMenu").activeSelf);
+        Assert.Contains("button.career: KARRIERE", Play.Screen());
+    }
+
+    [Fact]
+    public void OptionsChangeTheProfileAndAreSaved()
+    {
+        ToMainMenu();
+        Play.Steps("click MenuLogic.OnShowMenu OptionsMenu");
+        Options options = Play.Script<Options>();
+        options.sfxSlider.value = 0.3f;
+        options.MusicSlider.value = 0.2f;
+        options.MetricSystemSwitch.value = 1f;
+        options.BreakAssistSlider.value = 3f;
+        options.QualitySlider.value = 1f;
+        Play.Steps("click Options.OnSoundVolume click Options.OnMusicVolume click Options.OnMetricSystem click Options.OnBrakeAssist click Options.OnGraphicsQuality true click Options.OnControl click Options.OnBack");
+        Assert.Contains("RMSliderButtonText value: KM/H", Play.Screen());
+        Assert.Contains("BASliderButtonText value: HIGH", Play.Screen());
+        Assert.Equal(TerrainMeshResolution.Half, GameSettings.Instance.TerrainQuality);
+
+        Play.Start(Play.Prefs);
+        PlayerProfile p = PlayerProfile.Instance;
+        Assert.Equal(0.3f, p.SFXVolume);
+        Assert.Equal(0.2f, p.MusicVolume);
+        Assert.False(p.MetricSystem);
+        Assert.Equal(3f, p.BrakeOnSteer);
+        Assert.Equal(QualityGame.QG_Low, p.Quality);
+        Assert.Equal(InputType.GyroTouchGas, p.InputType);
+
+        Play.Steps("click MenuLogic.OnShowMenu OptionsMenu click Options.OnReset");
+        Assert.Equal(InputType.TouchAutoGas, PlayerProfile.Instance.InputType);
+        Assert.True(PlayerProfile.Instance.MetricSystem);
+    }
+
+    [Fact]
+    public void ControlSchemeCyclesThroughAllFourAndWraps()
+    {
+        ToMainMenu();
+        Play.Steps("click MenuLogic.OnShowMenu OptionsMenu");
+        var seen = Enumerable.Range(0, 4).Select(i =>
+        {
+            Play.Steps("click Options.OnControl");
+            return PlayerProfile.Instance.InputType;
+        }).ToList();
+        Assert.Equal(new[] { InputType.GyroTouchGas, InputType.GyroAutoGas, InputType.TouchAll, InputType.TouchAutoGas }, seen);
+        Assert.True(Play.Find("TouchAuto").activeSelf);
+        Assert.False(Play.Find("TiltAuto").activeSelf);
+        Assert.False(Play.Find("TiltScreen").activeSelf);
+    }
+
+    [Fact]
+    public void GarageBrowsesCarsAndBuysWithCoinsThroughTheDialog()
+    {
+        ToMainMenu();
+        PlayerProfile.Instance.Coins = 2600;
+        Play.Steps("click MenuLogic.OnShowMenu GarageMenu wait 0.1 click Garage.OnChangeCar 1 wait 0.1");
+        Assert.Contains("TopLabel value: Pickup", Play.Screen());
+        Assert.True(Play.Find("GarageMenu/Lock").activeSelf);
+        Play.Steps("click Garage.OnBuyCar");
+        Assert.Contains("Title value: BUY PICKUP", Play.Screen());
+        Play.Steps("click Dialog.OnOK");
+        Assert.False(Play.Find("GarageMenu/Lock").activeSelf);
+        Assert.Equal(600, PlayerProfile.Instance.Coins);
+        Assert.Contains("Vehicles/CustomPickup", PlayerProfile.Instance.UnlockedContent);
+
+        // a paint job of 500, then one of 750 with too few coins left
+        Play.Steps("click Garage.OnBuyPaintJob 1 click Dialog.OnOK click Garage.OnChangePaint 1");
+        Assert.Equal(100, PlayerProfile.Instance.Coins);
+        Assert.Equal("Vehicles/Pickup/chassis_02", GameObject.FindObjectOfType<TextureChanger>().GetComponent<Renderer>().material.mainTexture.name);
+        Assert.Equal(1, PlayerProfile.Instance.LastPainted[1]);
+        Play.Steps("click Garage.OnBuyPaintJob 2");
+        Assert.Contains("Message value: You don't have enough coins.", Play.Screen());
+        Play.Steps("click Dialog.OnOK");
+        Assert.Equal(100, PlayerProfile.Instance.Coins);
+
+        Transform holder = Play.Find("CarHolder").transform;
+        float before = holder.rotation.eulerAngles.y;
+        Play.Steps("drag 3");
+        Assert.NotEqual(before, holder.rotation.eulerAngles.y);
+    }
+
+    [Fact]
+    public void UnlockingWithoutEnoughCoinsChangesNothing()
+    {
+        ToMainMenu();
+        PlayerProfile p = PlayerProfile.Instance;
+        p.Coins = 100;
+        Assert.False(p.UnlockCar(1));
+        Assert.False(p.UnlockPaintJob(0, 2));
+        Assert.True(p.UnlockCar(0));
+        Assert.Equal(100, p.Coins);
+        Assert.DoesNotContain("Vehicles/CustomPickup", p.UnlockedContent);
+        Assert.False(p.UnlockPaintJob(0, 9));
+    }
+
+    [Fact]
+    public void CareerUnlocksTheNextEventAndPaysTheEntryFee()
+    {
+        ToMainMenu();
+        CareerSettings.sCareerEvent second = CareerSettings.Instance.Career[1];
+        Play.Steps("click MenuLogic.OnShowMenu CareerMenu wait 0.1 click Career.OnCareerEventChange 1");
+        Assert.True(Play.Find("UnlockButton").activeSelf);
+        Play.Steps("click Career.OnUnlock");
+        Assert.Contains("Message value: You don't have enough coins.", Play.Screen());
+        Play.Steps("click Dialog.OnOK click Career.OnNext MenuLogic");
+        Assert.True(Play.Find("CareerMenu").activeSelf);
+        Play.Steps("click Dialog.OnOK");
+
+        PlayerProfile.Instance.Coins = second.UnlockPrize + second.EventPrize;
+        Play.Steps("click Career.OnUnlock click Dialog.OnOK");
+        Assert.Equal(1, PlayerProfile.Instance.CareerStageUnlocked);
+        Assert.True(Play.Find("NextButton").activeSelf);
+        Assert.Equal(second.EventPrize, PlayerProfile.Instance.Coins);
+        Play.Steps("click Career.OnNext MenuLogic");
+        Assert.Equal(0, PlayerProfile.Instance.Coins);
+        Assert.True(Play.Find("GarageMenu").activeSelf);
+        Assert.Equal(GameType.Career, GameSettings.Instance.GameType);
+        Assert.Equal(second._GameMode, GameSettings.Instance.GameMode);
+        Assert.Equal(second._Map, GameSettings.Instance.mapPath);
+
+        // back from the garage gives the entry fee back
+        Play.Steps("key Escape");
+        Assert.Equal(second.EventPrize, PlayerProfile.Instance.Coins);
+    }
+
+    [Fact]
+    public void QuickRaceCyclesItsSettingsAtBothEnds()
+    {
+        ToMainMenu();
+        Play.Steps("click MenuLogic.OnShowMenu QuickRaceMenu wait 0.1");
+        GameSettings s = GameSettings.Instance;
+        Play.Steps("click QuickRace.OnGameModeChange -1");
+        Assert.Equal(GameMode.Freeride, s.GameMode);
+        Play.Steps("click QuickRace.OnGameModeChange -1");
+        Assert.Equal(GameMode.ABRace, s.GameMode);
+        Play.Steps("click QuickRace.OnGameModeChange 1");
+        Assert.Equal(GameMode.Freeride, s.GameMode);
+        Assert.False(Play.Find("DifficultyHolder").activeSelf);
+        Play.Steps("click QuickRace.OnGameModeChange 1 click QuickRace.OnDifficultyChange -1");
+        Assert.Equal(6f, s.difficulty);
+        Play.Steps("click QuickRace.OnDifficultyChange 1");
+        Assert.Equal(0f, s.difficulty);
+        Play.Steps("click QuickRace.OnChangeMap -1");
+        Assert.Equal("SandDunes", s.AllMaps[s.AllMaps.Length - 1].Id);
+        Assert.True(Play.Find("QuickRaceMenu/Lock").activeSelf);
+        Play.Steps("click QuickRace.OnInfo");
+        Assert.Contains("Title value: LOCKED MAP", Play.Screen());
+        Play.Steps("click Dialog.OnOK click QuickRace.OnChangeMap 1 click QuickRace.OnChangeMap 1 click QuickRace.OnSelect");
+        Assert.Equal("GreenFields", s.mapPath);
+        Assert.Equal(GameType.QUickRace, s.GameType);
+    }
+
+    [Fact]
+    public void ShopPurchaseIsAnsweredUnpaid()
+    {
+        ToMainMenu();
+        Play.Steps("click Header.OnShop");
+        Assert.Contains("ShopPanel", Play.Screen());
+        Assert.Contains("Prize0 value: 1000", Play.Screen());
+        Play.Steps("click Shop.OnBuyPack 0");
+        Assert.Equal(0, PlayerProfile.Instance.Coins);
+        Assert.Contains("Title value: PURCHASE ERROR", Play.Screen());
+        PlayerProfile.Instance.Coins = 42;
+        Play.Steps("click Dialog.OnOK click Shop.OnBack click Header.OnSocialButton");
+        Assert.Contains("Coins value: 0000042", Play.Screen());
+        Assert.DoesNotContain("ShopPanel", Play.Screen());
+    }
+
+    [Fact]
+    public void CreditsScrollAndShowTheGameOverPanelAfterTheCareer()
+    {
+        ToMainMenu();
+        Play.Steps("click MenuLogic.OnShowMenu CreditsMenu");
+        Transform panel = Play.Script<Credits>().panel.transform;
+        float start = panel.localPosition.y;
+        Play.Steps("wait 1");
+        Assert.Equal(start + 70f, panel.localPosition.y, 1);
+        Assert.False(Play.Find("Header").activeSelf);
+        Play.Steps("key Escape");
+        Assert.True(Play.Find("Header").activeSelf);
+
+        GameSettings.Instance.lastEvent = GameSettings.LastEvent.Credits;
+        Host.Start(Play.Prefs);
+        Assert.Contains("GameOverPanel", Play.Screen());
+        Play.Steps("click Credits.OnContinue wait 0.6");
+        Assert.DoesNotContain("GameOverPanel", Play.Screen());
+    }
+
+    [Fact]
+    public void LoadingShowsTheModeAQuoteAndATipEveryThirdLoad()
+    {
+        ToMainMenu();
+        GameSettings.Instance.GameMode = GameMode.Race;
+        GameSettings.Instance.mapPath = "NoSuchMap";
+        for (int i = 0; i < 4; i++)
+        {
+            PlayerLoop.LoadScene("LoadingScene");
+            PlayerLoop.Frame();
+            Assert.Contains("RacePanel", Play.Screen());
+            Assert.Contains("Quote value: Clean lines win races.", Play.Screen());
+            Assert.Equal(i % 3 == 0, Play.Screen().Contains("Info value: Tip"));
+        }
+    }
+
+    [Fact]
+    public void LocaleMarksAMissingKeyButNotAMissingValueKey()
+    {
+        Locale.Load("en");
+        Assert.Equal("NO VALUE (no.such.key)", Locale.Get("no.such.key"));
+        Assert.Equal("empty", Locale.Get("no.such.value"));
+        Assert.Equal("GARAGE", Locale.Get("garage.title"));
+    }
+}
