@@ -72,7 +72,8 @@ namespace UnityEngine
 
         public Component AddComponent(string className)
         {
-            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className) ?? a.GetType("UnityEngine." + className))
+                .FirstOrDefault(t => t != null);
             return type == null ? null : AddComponent(type);
         }
 

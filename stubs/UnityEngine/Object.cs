@@ -129,8 +129,8 @@ namespace UnityEngine
                 if (!(pair.Key is Transform))
                     CopyFields(pair.Key, pair.Value, map, !(pair.Key is MonoBehaviour));
             root.name = original.name + "(Clone)";
-            root.transform.localPosition = position ?? original.transform.localPosition;
-            root.transform.localRotation = rotation ?? original.transform.localRotation;
+            root.transform.localPosition = position ?? original.transform.position;
+            root.transform.localRotation = rotation ?? original.transform.rotation;
             root.lastClone = map;
             PlayerLoop.Activate(root);
             return root;

@@ -228,9 +228,10 @@ namespace UnityEngine
         Material Instance(int i)
         {
             Material m = slots[i];
-            if (m == null || ReferenceEquals(m.owner, this)) return m;
-            Material copy = new Material(m);
-            copy.name = m.name + " (Instance)";
+            if (m != null && ReferenceEquals(m.owner, this)) return m;
+            // an empty slot renders with the default material
+            Material copy = m == null ? new Material(Shader.Find("Diffuse")) : new Material(m);
+            copy.name = (m == null ? "Default-Material" : m.name) + " (Instance)";
             copy.owner = this;
             Material[] s = (Material[])slots.Clone(); // copy on write: a cloned renderer may share the array
             s[i] = copy;
