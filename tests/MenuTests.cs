@@ -27,7 +27,7 @@ public class MenuTests
         }
         Play.Steps("click MenuLogic.OnGetMore wait 0.2 click MenuLogic.OnStartGame wait 0.6");
         Assert.Contains("Flurry event: Show More Games", Play.Log.ToString());
-        Assert.Equal("LoadingScene", Application.loadedLevelName);
+        Assert.Equal(GameSettings.Instance.mapPath, Application.loadedLevelName);
         Assert.Equal(1, GameSettings.Instance.lastMenuImage);
 
         // back in the menu, it asks for an interstitial and shows the next background
