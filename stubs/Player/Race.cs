@@ -52,22 +52,29 @@ public static partial class Scenes
     }
 
     /// <summary>Spawn points, checkpoints and objects of one mode, in the terrain's own coordinates.</summary>
+    /// <summary>A point of the terrain at its height, in the terrain's own coordinates.</summary>
+    static Vector3 Ground(TerrainData data, Vector3 p)
+    {
+        return new Vector3(p.x, data.GetInterpolatedHeight(p.x / MapSize, p.z / MapSize), p.z);
+    }
+
     static Transform Mode(Transform parent, string name, int checkpoints, bool track)
     {
+        TerrainData data = parent.GetComponent<Terrain>().terrainData;
         Transform mode = Make(name, parent).transform;
         Transform content = track ? Make("0", mode).transform : mode;
         Transform set = Make("0", Make("SpawnPoints", content).transform).transform;
         for (int i = 0; i < 6; i++)
         {
             Transform point = Make("Spawn" + i, set).transform;
-            point.localPosition = new Vector3(MapSize / 2f - 80f + (i % 2) * 6f, 0f, MapSize / 2f - 20f - (i / 2) * 8f);
+            point.localPosition = Ground(data, new Vector3(MapSize / 2f - 80f + (i % 2) * 6f, 0f, MapSize / 2f - 20f - (i / 2) * 8f));
         }
         Transform list = Make("Checkpoints", content).transform;
         for (int i = 0; i < checkpoints; i++)
         {
             GameObject cp = track ? Trigger("Checkpoint" + i, typeof(CheckPoint), 14f) : Make("Point" + i, null);
             cp.transform.SetParent(list, false);
-            cp.transform.localPosition = OnCircle(i, checkpoints, 80f);
+            cp.transform.localPosition = Ground(data, OnCircle(i, checkpoints, 80f));
         }
         Transform objects = Make("Objects", content).transform;
         ParticleAnimation smoke = Add<ParticleAnimation>("Smoke", objects);
@@ -84,7 +91,7 @@ public static partial class Scenes
         {
             CurvySpline spline = Add<CurvySpline>("Spline", content);
             for (int i = 0; i < checkpoints * 2; i++)
-                Make("CP" + i, spline.transform).transform.localPosition = OnCircle(i, checkpoints * 2, 80f);
+                Make("CP" + i, spline.transform).transform.localPosition = Ground(data, OnCircle(i, checkpoints * 2, 80f));
         }
         return mode;
     }
