@@ -1,0 +1,44 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SessionTests
+{
+    [Fact]
+    public void RaceSessionCountsDownPausesResumesChangesCameraAndGoesBackToTheMenu()
+    {
+        Play.Start();
+        Play.Steps("click LanguageSelector.OnSelect click MenuLogic.OnBackMenu click MenuLogic.OnShowMenu QuickRaceMenu " +
+            "click QuickRace.OnGameModeChange -1 click QuickRace.OnChangeMap 1 click QuickRace.OnSelect " +
+            "click MenuLogic.OnShowMenu GarageMenu wait 0.1 click Garage.OnStart click MenuLogic.OnStartGame wait 1");
+        GameLogic logic = GameLogic.Instance;
+        Assert.Equal("GreenFields", Application.loadedLevelName);
+        Assert.Equal(GameState.Starting, logic.GameState);
+        Assert.Contains("CountDownPanel", Play.Screen());
+
+        Play.Steps("wait 5");
+        Assert.Equal(GameState.Racing, logic.GameState);
+        Assert.Contains(FMOD.Studio.System.Instances, e => e.Path == "event:/VoiceOver" && e.StartCount > 0);
+        Assert.Matches("Speed value: [1-9][0-9]* MPH", Play.Screen());
+
+        Play.Steps("click GameLogic.OnPause");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Contains("PausePanel", Play.Screen());
+        Assert.False(InputManager.Instance.InputHolder.activeSelf);
+        Vector3 paused = logic.PlayerVehicle.transform.position;
+        Play.Steps("wait 1");
+        Assert.Equal(paused, logic.PlayerVehicle.transform.position);
+        Play.Steps("key Escape wait 1");
+        Assert.Equal(GameState.Racing, logic.GameState);
+        Assert.DoesNotContain("PausePanel", Play.Screen());
+
+        CarCamera camera = logic.PlayerVehicle.GetComponentInChildren<CarCamera>();
+        CarCamera.CameraType before = camera.Type;
+        Play.Steps("click GameLogic.OnCameraChange");
+        Assert.NotEqual(before, camera.Type);
+
+        Play.Steps("click GameLogic.OnMenu wait 2");
+        Assert.Equal("MenuScene", Application.loadedLevelName);
+        Assert.True(Play.Find("QuickRaceMenu").activeSelf);
+    }
+}
