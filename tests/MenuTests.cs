@@ -252,6 +252,26 @@ public class MenuTests
     }
 
     [Fact]
+    public void MenuMusicPlaysTheNextTrackOfThePoolAtTheMusicVolume()
+    {
+        ToMainMenu();
+        FMOD.Studio.EventInstance music = FMOD.Studio.System.Instances.Single(e => e.Playing && e.Path.StartsWith("event:/Music/"));
+        Assert.Equal("event:/Music/Menu" + (PlayerProfile.Instance.LastTrackIndex + 1), music.Path);
+        Assert.Equal(0.8f, music.Volume);
+        PlayerProfile.Instance.MusicVolume = 0.4f;
+        Play.Steps("wait 0.1");
+        Assert.Equal(0.4f, music.Volume);
+
+        int track = PlayerProfile.Instance.LastTrackIndex;
+        PlayerLoop.LoadScene("MenuScene");
+        PlayerLoop.Frame();
+        Assert.True(music.Released);
+        Assert.NotEqual(track, PlayerProfile.Instance.LastTrackIndex);
+        FMOD.Studio.EventInstance next = FMOD.Studio.System.Instances.Single(e => e.Playing && e.Path.StartsWith("event:/Music/"));
+        Assert.Equal("event:/Music/Menu" + (PlayerProfile.Instance.LastTrackIndex + 1), next.Path);
+    }
+
+    [Fact]
     public void LocaleMarksAMissingKeyButNotAMissingValueKey()
     {
         Locale.Load("en");

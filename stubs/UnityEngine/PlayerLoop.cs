@@ -270,14 +270,10 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done || c.owner.destroyed);
         }
 
-        /// <summary>Clears the whole engine state: no scene, no prefabs, time at zero.</summary>
+        /// <summary>Clears the whole engine state, as at quitting: no scene, no prefabs, time at zero.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in GameObject.scene.ToList())
-            {
-                go.destroyed = true;
-                foreach (Component c in go.components) c.destroyed = true;
-            }
+            foreach (GameObject go in GameObject.scene.Where(g => g.transform.parent == null).ToList()) go.DestroyNow();
             GameObject.scene.Clear();
             prefabs.Clear();
             scenes.Clear();
