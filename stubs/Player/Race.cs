@@ -42,6 +42,7 @@ public static partial class Scenes
         box.isTrigger = true;
         box.size = new Vector3(size, 4f, size);
         box.center = new Vector3(0f, 2f, 0f);
+        Fill(go.GetComponent(script), 2);   // a gate's or checkpoint's particles
         return go;
     }
 
@@ -74,7 +75,8 @@ public static partial class Scenes
         {
             GameObject cp = track ? Trigger("Checkpoint" + i, typeof(CheckPoint), 14f) : Make("Point" + i, null);
             cp.transform.SetParent(list, false);
-            cp.transform.localPosition = Ground(data, OnCircle(i, checkpoints, 80f));
+            // on a circle; the collector's points, far more than its pins, wind out from the centre over the map
+            cp.transform.localPosition = Ground(data, name == "Collector" ? OnCircle(i, 7, 30f + 4f * i) : OnCircle(i, checkpoints, 80f));
         }
         Transform objects = Make("Objects", content).transform;
         ParticleAnimation smoke = Add<ParticleAnimation>("Smoke", objects);
@@ -117,7 +119,7 @@ public static partial class Scenes
         Mode(terrain.transform, "Race", 6, true);
         Mode(terrain.transform, "ABRace", 6, true);
         Mode(terrain.transform, "Jam", 8, false);
-        Mode(terrain.transform, "Collector", 20, false);
+        Mode(terrain.transform, "Collector", 48, false);
         Mode(terrain.transform, "Freeride", 6, false);
         // the reference terrain is a template: the game builds the tiles from it
         terrain.SetActive(false);
@@ -162,6 +164,7 @@ public static partial class Scenes
         logic.RewardPanel = Add<Image>("RewardPanel", root.transform);
         logic.CompassPanel = Add<Image>("CompassPanel", hud.transform);
         Fill(logic, 3);
+        logic.Rescue.onClick.AddListener(() => logic.PlayerVehicle.Rescue());
         foreach (Component panel in new Component[] { logic.ResultsPanel, logic.IngameMessage, logic.WrongCheckpoint, logic.CompassPanel })
             panel.gameObject.SetActive(false);
     }

@@ -98,8 +98,18 @@ namespace FMOD.Studio
     {
         readonly Dictionary<string, ParameterInstance> parameters = new Dictionary<string, ParameterInstance>();
 
+        // The car's crash and impact sounds are one-shots: they end by themselves a second after they
+        // start. The other events play until stopped.
+        static readonly string[] oneShots = { "event:/CarSounds/Crashes", "event:/CarSounds/Impacts" };
+        PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
+        float endTime;
+
         public string Path { get; }
-        public PLAYBACK_STATE State { get; private set; } = PLAYBACK_STATE.STOPPED;
+        public PLAYBACK_STATE State
+        {
+            get { return state == PLAYBACK_STATE.PLAYING && Time.realtimeSinceStartup >= endTime ? PLAYBACK_STATE.STOPPED : state; }
+            private set { state = value; }
+        }
         public bool Playing { get { return State == PLAYBACK_STATE.PLAYING; } }
         public bool Released { get; private set; }
         public float Volume { get; private set; } = 1f;
@@ -116,6 +126,7 @@ namespace FMOD.Studio
             if (Released)
                 return RESULT.ERR_INVALID_HANDLE;
             State = PLAYBACK_STATE.PLAYING;
+            endTime = global::System.Array.IndexOf(oneShots, Path) >= 0 ? Time.realtimeSinceStartup + 1f : float.MaxValue;
             StartCount++;
             return RESULT.OK;
         }

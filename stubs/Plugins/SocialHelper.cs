@@ -33,12 +33,6 @@ public class SocialHelper
         }
     }
 
-    // Percent done (0..100) of each achievement reported so far.
-    public IReadOnlyDictionary<AchievementID, double> Progress
-    {
-        get { return progress; }
-    }
-
     // Progress only grows, up to 100 (unlocked).
     public void ReportAchievementProgress(AchievementID id, double percent)
     {

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, P, R, W, A, S, D,
+        None, Backspace, Tab, Return, Escape, P, R,
         UpArrow, DownArrow, RightArrow, LeftArrow, LeftShift, RightShift
     }
 

@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    /// <summary>The transform of a UI object (the lead's GameObject makes it the transform when asked).</summary>
+    // The transform of a UI object (the lead's GameObject makes it the transform when asked).
     public class RectTransform : Transform { }
 }
 
@@ -15,15 +15,13 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    /// <summary>A list of listeners called in order by Invoke. Listeners added at run time are not copied by Instantiate.</summary>
+    // A list of listeners called in order by Invoke. Listeners added at run time are not copied by Instantiate.
     [Serializable]
     public class UnityEvent
     {
         [NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke()
         {
@@ -70,37 +68,19 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text { get; set; } = "";
-        public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
     }
 
     public class Image : MaskableGraphic
     {
-        float fill = 1f;
-
         public Sprite sprite { get; set; }
-
-        /// <summary>How much of the image shows, 0 to 1.</summary>
-        public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
-    }
+    public class RawImage : MaskableGraphic { }
 
     public class Selectable : UIBehaviour
     {
-        Image imageValue;
-
-        public bool interactable { get; set; } = true;
-
-        /// <summary>The image set here, else the object's own Image.</summary>
-        public Image image
-        {
-            get { return imageValue != null ? imageValue : GetComponent<Image>(); }
-            set { imageValue = value; }
-        }
+        // The object's own Image.
+        public Image image => GetComponent<Image>();
     }
 
     public class Button : Selectable
@@ -116,15 +96,15 @@ namespace UnityEngine.UI
         float minValueField, maxValueField = 1f, valueField;
         bool wholeNumbersField;
 
-        public float minValue { get { return minValueField; } set { minValueField = value; Set(valueField); } }
-        public float maxValue { get { return maxValueField; } set { maxValueField = value; Set(valueField); } }
-        public bool wholeNumbers { get { return wholeNumbersField; } set { wholeNumbersField = value; Set(valueField); } }
+        public float minValue { get => minValueField; set { minValueField = value; Set(valueField); } }
+        public float maxValue { get => maxValueField; set { maxValueField = value; Set(valueField); } }
+        public bool wholeNumbers { get => wholeNumbersField; set { wholeNumbersField = value; Set(valueField); } }
 
-        /// <summary>Kept between minValue and maxValue, and rounded when wholeNumbers.</summary>
+        // Kept between minValue and maxValue, and rounded when wholeNumbers.
         public float value
         {
-            get { return wholeNumbersField ? Mathf.Round(valueField) : valueField; }
-            set { Set(value); }
+            get => wholeNumbersField ? Mathf.Round(valueField) : valueField;
+            set => Set(value);
         }
 
         void Set(float v)
@@ -136,17 +116,11 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        float valueField, sizeField = 0.2f;
+        float valueField;
 
-        /// <summary>The handle's position, 0 to 1.</summary>
-        public float value { get { return valueField; } set { valueField = Mathf.Clamp01(value); } }
-
-        /// <summary>The handle's size as a fraction of the bar, 0 to 1.</summary>
-        public float size { get { return sizeField; } set { sizeField = Mathf.Clamp01(value); } }
+        // The handle's position, 0 to 1.
+        public float value { get => valueField; set => valueField = Mathf.Clamp01(value); }
     }
 
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content { get; set; }
-    }
+    public class ScrollRect : UIBehaviour { }
 }

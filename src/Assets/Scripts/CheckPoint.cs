@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 public delegate void CheckPointHitHandler(CheckPoint m, Driver driver);
@@ -40,10 +41,7 @@ public class CheckPoint : MonoBehaviour
 		if (GameLogic.Instance.GameState != GameState.Racing)
 			return;
 
-		Driver driver = other.GetComponentInParent<Driver>();
-		if (driver == null)
-			return;
-
+		Driver driver = GameLogic.Instance.vehicles[Convert.ToInt32(other.name)];
 		if (checkpointHandler != null)
 			checkpointHandler(this, driver);
 	}

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 public delegate void CollectibleHitHandler(Collectible m, Driver driver);
@@ -16,10 +17,7 @@ public class Collectible : MonoBehaviour
         if (GameLogic.Instance.GameState != GameState.Racing)
             return;
 
-        Driver driver = other.GetComponentInParent<Driver>();
-        if (driver == null)
-            return;
-
+        Driver driver = GameLogic.Instance.vehicles[Convert.ToInt32(other.name)];
         if (CollectibleHandler != null)
             CollectibleHandler(this, driver);
     }

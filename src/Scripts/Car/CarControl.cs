@@ -983,6 +983,7 @@ public class CarControl : MonoBehaviour
                 Throttle = -1;
                 ThrottleSign = -1;
                 Brake = brake_on_steer;
+                car_stopped = false;
             }
         }
         else

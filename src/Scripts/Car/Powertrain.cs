@@ -106,7 +106,8 @@ public class Powertrain : MonoBehaviour
         clutchTime -= Time.fixedDeltaTime;
         Clutching = clutchTime > 0f;
 
-        float wheelRpm = Mathf.Abs(wheelSpeed) * ratios[gear + 1] * FinalDrive * 60f / (2f * Mathf.PI);
+        // rolling against the gear's way does not turn the engine
+        float wheelRpm = Mathf.Max(0f, wheelSpeed * Mathf.Sign(gear)) * ratios[gear + 1] * FinalDrive * 60f / (2f * Mathf.PI);
         float free = (gear == 0 || Clutching) ? Mathf.Abs(Throttle) * 3000f : 0f;
         rpm = Mathf.Clamp(Mathf.Lerp(rpm, Mathf.Max(wheelRpm, MinRPM + free), 0.3f), MinRPM, MaxRPM);
 

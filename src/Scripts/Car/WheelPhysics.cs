@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// One wheel as a ray down from its mount: a spring and damper hold the car up (at rest half way
 /// down its travel), and the tyre pushes the car along (drive and brakes) and across (grip),
-/// together no more than the grip of the load on it.
+/// together no more than the grip of the load on it. On a map with water, water is how deep the
+/// wheel stands below the water level.
 /// </summary>
 public class WheelPhysics : MonoBehaviour
 {
@@ -42,10 +43,17 @@ public class WheelPhysics : MonoBehaviour
     [HideInInspector] public float water;
 
     private bool startMode;
+    private bool checkWater;
 
     void Awake()
     {
         body = GetComponentInParent<Rigidbody>();
+    }
+
+    void Start()
+    {
+        CarControl car = GetComponentInParent<CarControl>();
+        checkWater = GameLogic.Instance != null && car != null && car.checkWater && TerrainManager.Instance.CheckWater();
     }
 
     public void StartMode(bool enable)
@@ -119,6 +127,7 @@ public class WheelPhysics : MonoBehaviour
         lateralslip = Mathf.Abs(vLat) / Mathf.Max(speed, 1f);
         slip = Mathf.Max(longslip, lateralslip);
         slipVelo = Mathf.Abs(vLat);
-        angularVelocity = braking >= 1f ? 0f : vLong / radius;
+        angularVelocity = vLong / radius;
+        water = checkWater ? Mathf.Max(0f, GameLogic.Instance.WaterLevel - hit.point.y) : 0f;
     }
 }
