@@ -232,12 +232,13 @@ public class DrivingTests
     }
 
     [Fact]
-    public void RolledCarsAreRescuedTheAiByItselfThePlayerByTheRescueButton()
+    public void RolledCarsCrashAndAreRescuedTheAiByItselfThePlayerByTheRescueButton()
     {
         DriverPlayer player = QuickRace("click QuickRace.OnGameModeChange 1 click QuickRace.OnGameModeChange 1 " +
             "click QuickRace.OnOpponentsChange -1 click QuickRace.OnOpponentsChange -1", InputType.TouchAll, 4f);
         Driver ai = GameLogic.Instance.vehicles.Single(v => v.getType() == DriverType.Computer);
         Play.Steps("wait 1");
+        int crashes = FMOD.Studio.System.Instances.Where(e => e.Path == "event:/CarSounds/Crashes").Sum(e => e.StartCount);
         foreach (Driver car in new[] { ai, player })
         {
             car.transform.rotation = Quaternion.AngleAxis(180f, car.transform.forward) * car.transform.rotation;
@@ -245,6 +246,7 @@ public class DrivingTests
         }
         Play.Steps("wait 1");
         Assert.True(player.transform.up.y < -0.9f);
+        Assert.True(FMOD.Studio.System.Instances.Where(e => e.Path == "event:/CarSounds/Crashes").Sum(e => e.StartCount) >= crashes + 2);
         GameLogic.Instance.Rescue.onClick.Invoke();
         Assert.True(player.transform.up.y > 0.99f);
         Assert.Equal(Vector3.zero, player.rigidbody.velocity);

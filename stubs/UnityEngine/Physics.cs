@@ -27,16 +27,16 @@ public struct RaycastHit
 
 public struct ContactPoint
 {
-    public Vector3 normal { get; }
-    public Collider thisCollider { get; }
-    public Collider otherCollider { get; }
+    public Vector3 normal { get; internal set; }
+    public Collider thisCollider { get; internal set; }
+    public Collider otherCollider { get; internal set; }
 }
 
-// What OnCollisionEnter/Stay/Exit would receive (this stand-in has no body-to-body contacts, so none are sent).
+// What OnCollisionEnter/Stay/Exit receive: here only a body striking the ground (no body-to-body contacts).
 public class Collision
 {
-    public Vector3 relativeVelocity { get; }
-    public ContactPoint[] contacts { get; }
+    public Vector3 relativeVelocity { get; internal set; }
+    public ContactPoint[] contacts { get; internal set; }
 }
 
 public class Rigidbody : Component
@@ -617,30 +617,44 @@ public static class Physics
     {
         stepCount++;
         EnsureBuilt();
+        var touched = touching;
+        touching = new HashSet<Rigidbody>();
         foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
         {
             rb.Step(step);
-            if (!rb.isKinematic && !rb.IsSleeping()) KeepAboveGround(rb);
+            if (!rb.isKinematic && !rb.IsSleeping()) KeepAboveGround(rb, touched.Contains(rb));
         }
+        foreach (Rigidbody rb in touched)
+            if (rb && !touching.Contains(rb)) rb.SendMessage("OnCollisionExit", new Collision { contacts = new ContactPoint[0] }, SendMessageOptions.DontRequireReceiver);
         UpdateTriggers();
     }
 
     // Safety net: a body whose centre of mass sank under a terrain (height field, or mesh on the Terrain layer) is lifted onto it.
-    static void KeepAboveGround(Rigidbody rb)
+    static HashSet<Rigidbody> touching = new HashSet<Rigidbody>();
+
+    // ... and it has struck the ground: OnCollisionEnter, then OnCollisionStay while it stays on it, OnCollisionExit when it leaves.
+    static void KeepAboveGround(Rigidbody rb, bool touched)
     {
         Vector3 c = rb.worldCenterOfMass, p, n, v = rb.velocity;
         float lift = 0f, h;
+        Collider ground = null;
         foreach (Entry e in grounds)
         {
             Collider g = e.collider;
             TerrainCollider tc = g as TerrainCollider;
             if ((e.body == null && (c.x < e.min.x || c.x > e.max.x || c.z < e.min.z || c.z > e.max.z)) || !g.IsLive || g.isTrigger) continue;
             if (tc != null ? tc.HeightAt(c, out h) && h > c.y : g.Cast(c, Vector3.up, 1000f, 0f, true, out h, out p, out n) && n.y > 0f)
+            {
+                if ((tc != null ? h - c.y : h) > lift) ground = g;
                 lift = Math.Max(lift, tc != null ? h - c.y : h);
+            }
         }
         if (lift <= 0f) return;
         rb.transform.position += new Vector3(0f, lift, 0f);
         if (v.y < 0f) rb.velocity = new Vector3(v.x, 0f, v.z);
+        touching.Add(rb);
+        ContactPoint contact = new ContactPoint { normal = Vector3.up, thisCollider = rb.GetComponent<Collider>(), otherCollider = ground };
+        rb.SendMessage(touched ? "OnCollisionStay" : "OnCollisionEnter", new Collision { relativeVelocity = -v, contacts = new[] { contact } }, SendMessageOptions.DontRequireReceiver);
     }
 
     // OnTriggerEnter / OnTriggerExit between a body's colliders and trigger colliders elsewhere whose bounds meet.
