@@ -3,145 +3,144 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public enum Space { World, Self }
+
+public class Transform : Component, IEnumerable
 {
-    public enum Space { World, Self }
+    readonly List<Transform> children = new List<Transform>();
+    Transform parentTransform;
 
-    public class Transform : Component, IEnumerable
+    public Vector3 localPosition;
+    public Quaternion localRotation = Quaternion.identity;
+    public Vector3 localScale = Vector3.one;
+
+    public Transform parent
     {
-        readonly List<Transform> children = new List<Transform>();
-        Transform parentTransform;
+        get { return parentTransform; }
+        set { SetParent(value, true); }
+    }
 
-        public Vector3 localPosition;
-        public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
+    public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
+    public int childCount { get { return children.Count; } }
+    public Transform GetChild(int index) { return children[index]; }
+    public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
-        public Transform parent
+    public void SetParent(Transform p) { SetParent(p, true); }
+
+    public void SetParent(Transform p, bool worldPositionStays)
+    {
+        Vector3 pos = position;
+        Quaternion rot = rotation;
+        Vector3 scale = lossyScale;
+        bool wasActive = gameObject.activeInHierarchy;
+        SetParentQuietly(p);
+        if (worldPositionStays)
         {
-            get { return parentTransform; }
-            set { SetParent(value, true); }
+            position = pos;
+            rotation = rot;
+            Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+            localScale = new Vector3(Ratio(scale.x, ps.x), Ratio(scale.y, ps.y), Ratio(scale.z, ps.z));
         }
+        if (wasActive && !gameObject.activeInHierarchy) PlayerLoop.Deactivate(gameObject);
+        else if (!wasActive && gameObject.activeInHierarchy) PlayerLoop.Activate(gameObject);
+    }
 
-        public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
+    static float Ratio(float a, float b) { return b == 0f ? a : a / b; }
 
-        public void SetParent(Transform p) { SetParent(p, true); }
+    internal void SetParentQuietly(Transform p)
+    {
+        if (parentTransform != null) parentTransform.children.Remove(this);
+        parentTransform = p;
+        if (p != null) p.children.Add(this);
+    }
 
-        public void SetParent(Transform p, bool worldPositionStays)
+    public Matrix4x4 localToWorldMatrix
+    {
+        get
         {
-            Vector3 pos = position;
-            Quaternion rot = rotation;
-            Vector3 scale = lossyScale;
-            bool wasActive = gameObject.activeInHierarchy;
-            SetParentQuietly(p);
-            if (worldPositionStays)
-            {
-                position = pos;
-                rotation = rot;
-                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
-                localScale = new Vector3(Ratio(scale.x, ps.x), Ratio(scale.y, ps.y), Ratio(scale.z, ps.z));
-            }
-            if (wasActive && !gameObject.activeInHierarchy) PlayerLoop.Deactivate(gameObject);
-            else if (!wasActive && gameObject.activeInHierarchy) PlayerLoop.Activate(gameObject);
+            Matrix4x4 local = Matrix4x4.TRS(localPosition, localRotation, localScale);
+            return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
         }
+    }
 
-        static float Ratio(float a, float b) { return b == 0f ? a : a / b; }
+    public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
-        internal void SetParentQuietly(Transform p)
+    public Vector3 position
+    {
+        get { return parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition); }
+        set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
+    }
+
+    public Quaternion rotation
+    {
+        get { return parentTransform == null ? localRotation : parentTransform.rotation * localRotation; }
+        set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+    }
+
+    public Vector3 lossyScale
+    {
+        get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
+    }
+
+    public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+    public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+
+    public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+    public Vector3 right { get { return rotation * Vector3.right; } }
+    public Vector3 up { get { return rotation * Vector3.up; } }
+
+    public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
+    public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
+    public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+    public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+
+    public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
+    public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
+    public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
+
+    public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+    {
+        Vector3 dir = worldPosition - position;
+        if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
+    }
+
+    public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
+    public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
+
+    public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+
+    public void Rotate(Vector3 eulers, Space relativeTo)
+    {
+        Quaternion q = Quaternion.Euler(eulers);
+        if (relativeTo == Space.Self) localRotation = localRotation * q;
+        else rotation = q * rotation;
+    }
+
+    public void Translate(Vector3 translation) { position += TransformDirection(translation); }
+
+    /// <summary>Finds a child by name or by a path such as "a/b", inactive children too.</summary>
+    public Transform Find(string path)
+    {
+        Transform t = this;
+        foreach (string part in path.Split('/'))
         {
-            if (parentTransform != null) parentTransform.children.Remove(this);
-            parentTransform = p;
-            if (p != null) p.children.Add(this);
+            Transform next = null;
+            foreach (Transform child in t.children)
+                if (child.name == part) { next = child; break; }
+            if (next == null) return null;
+            t = next;
         }
+        return t;
+    }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Matrix4x4 local = Matrix4x4.TRS(localPosition, localRotation, localScale);
-                return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
-            }
-        }
+    public Transform FindChild(string path) { return Find(path); }
 
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
-        public Vector3 position
-        {
-            get { return parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition); }
-            set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
-        }
-
-        public Quaternion rotation
-        {
-            get { return parentTransform == null ? localRotation : parentTransform.rotation * localRotation; }
-            set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
-        }
-
-        public Vector3 lossyScale
-        {
-            get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
-        }
-
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-
-        public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
-        public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
-        }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-
-        public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
-
-        public void Translate(Vector3 translation) { position += TransformDirection(translation); }
-
-        /// <summary>Finds a child by name or by a path such as "a/b", inactive children too.</summary>
-        public Transform Find(string path)
-        {
-            Transform t = this;
-            foreach (string part in path.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform child in t.children)
-                    if (child.name == part) { next = child; break; }
-                if (next == null) return null;
-                t = next;
-            }
-            return t;
-        }
-
-        public Transform FindChild(string path) { return Find(path); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentTransform)
-                if (t == p) return true;
-            return false;
-        }
+    public bool IsChildOf(Transform p)
+    {
+        for (Transform t = this; t != null; t = t.parentTransform)
+            if (t == p) return true;
+        return false;
     }
 }
