@@ -208,6 +208,8 @@ public class DrivingTests
         DriverPlayer player = QuickRace("click QuickRace.OnGameModeChange -1", InputType.TouchAll, 1.5f);
         WheelPhysics[] wheels = player.GetComponentsInChildren<WheelPhysics>();
         Assert.All(wheels, w => Assert.InRange(w.compression, 0.45f, 0.55f));
+        Assert.All(player.GetComponentsInChildren<AnimationControl>(), arm => Assert.InRange(arm.AnimState, 0.45f, 0.55f));
+        Assert.True(player.GetComponentInChildren<ParticleSystem>().enableEmission);
         FMOD.Studio.EventInstance impact = Sound("event:/CarSounds/Impacts");
         int impacts = impact.StartCount;
 

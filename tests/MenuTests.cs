@@ -104,6 +104,7 @@ public class MenuTests
         PlayerProfile.Instance.Coins = 2600;
         Play.Steps("click MenuLogic.OnShowMenu GarageMenu wait 0.1 click Garage.OnChangeCar 1 wait 0.1");
         Assert.Contains("TopLabel value: Pickup", Play.Screen());
+        Assert.False(GameObject.FindObjectOfType<CarParticleControl>().GetComponentInChildren<ParticleSystem>().enableEmission);
         Assert.True(Play.Find("GarageMenu/Lock").activeSelf);
         Play.Steps("click Garage.OnBuyCar");
         Assert.Contains("Title value: BUY PICKUP", Play.Screen());

@@ -263,6 +263,13 @@ public static partial class Scenes
             Make("Tire", wheel);
             control.Wheels[i] = wheel;
         }
+        Transform[] arms = wheelNames.Select(w => Make("Arm" + w.Substring(5), car.transform, typeof(AnimationControl)).transform).ToArray();
+        control.armFLGraphics = arms[0];
+        control.armFRGraphics = arms[1];
+        control.armRLGraphics = arms[2];
+        control.armRRGraphics = arms[3];
+        car.AddComponent<CarParticleControl>();
+        Make("Dust", car.transform, typeof(ParticleSystem));
         VehicleExtras(car, control);
         return car;
     }
