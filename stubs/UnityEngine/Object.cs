@@ -172,7 +172,7 @@ static class Cloner
 
     static bool Serialized(FieldInfo f, bool allFields)
     {
-        if (f.IsStatic || f.IsLiteral || f.IsInitOnly || f.IsNotSerialized) return false;
+        if (f.IsStatic || f.IsLiteral || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
         if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
         if (!allFields && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) return false;
         return SerializableType(f.FieldType);
@@ -184,7 +184,7 @@ static class Cloner
         if (typeof(Object).IsAssignableFrom(t)) return true;
         if (t.IsArray) return SerializableType(t.GetElementType());
         if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return SerializableType(t.GetGenericArguments()[0]);
-        return t.IsSerializable && !typeof(IDictionary).IsAssignableFrom(t);
+        return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(IDictionary).IsAssignableFrom(t);
     }
 
     /// <summary>Copies the serialized fields; engine components (allFields) keep all of theirs.</summary>
