@@ -210,9 +210,13 @@ public class MenuTests
         Play.Steps("click Shop.OnBuyPack 0");
         Assert.Equal(0, PlayerProfile.Instance.Coins);
         Assert.Contains("Title value: PURCHASE ERROR", Play.Screen());
-        PlayerProfile.Instance.Coins = 42;
-        Play.Steps("click Dialog.OnOK click Shop.OnBack click Header.OnSocialButton");
-        Assert.Contains("Coins value: 0000042", Play.Screen());
+        Play.Steps("click Dialog.OnOK");
+
+        // a purchase the store says is paid brings the pack's coins and ends the ads
+        InAppManager.Instance.NextResponse = PurchaseResponse.RESULT_OK;
+        Play.Steps("click Shop.OnBuyPack 1 click Shop.OnBack click Header.OnSocialButton");
+        Assert.Equal(0, PlayerProfile.Instance.ShowAds);
+        Assert.Contains("Coins value: 0004000", Play.Screen());
         Assert.DoesNotContain("ShopPanel", Play.Screen());
     }
 

@@ -22,8 +22,6 @@ public class InAppManager
 {
     static InAppManager instance;
 
-    readonly List<string> owned = new List<string>();
-
     public static InAppManager Instance
     {
         get
@@ -34,46 +32,31 @@ public class InAppManager
         }
     }
 
-    // Null: no store, so no SKU details. A test may fill it.
+    // Null: no store, so no SKU details.
     public List<SkuInfo> Skus { get; set; }
 
-    // The SKUs given to Init.
-    public string[] KnownSkus { get; private set; }
-
-    // Answer to the next purchase of an item not owned; used once, then back to RESULT_BILLING_UNAVAILABLE.
+    // Answer to the next purchase; used once, then back to RESULT_BILLING_UNAVAILABLE. Only a test sets it.
     public PurchaseResponse NextResponse { get; set; } = PurchaseResponse.RESULT_BILLING_UNAVAILABLE;
 
     public void Init(ref string[] skus)
     {
-        KnownSkus = skus == null ? new string[0] : (string[])skus.Clone();
-        Debug.Log("InAppManager: init with " + KnownSkus.Length + " SKUs; no store here");
+        Debug.Log("InAppManager: init with " + skus.Length + " SKUs; no store here");
     }
 
-    // An item bought (or reported owned) stays owned until consumed.
     public void PurchaseProduct(string sku, Action<PurchaseResponse> callback)
     {
-        PurchaseResponse response;
-        if (owned.Contains(sku))
-        {
-            response = PurchaseResponse.RESULT_ITEM_ALREADY_OWNED;
-        }
-        else
-        {
-            response = NextResponse;
-            NextResponse = PurchaseResponse.RESULT_BILLING_UNAVAILABLE;
-            if (response == PurchaseResponse.RESULT_OK || response == PurchaseResponse.RESULT_ITEM_ALREADY_OWNED)
-                owned.Add(sku);
-        }
+        PurchaseResponse response = NextResponse;
+        NextResponse = PurchaseResponse.RESULT_BILLING_UNAVAILABLE;
         Debug.Log("InAppManager: purchase " + sku + " -> " + response);
         if (callback != null)
             callback(response);
     }
 
+    // Nothing was bought from a store, so nothing is there to consume.
     public void ConsumeProduct(string sku, Action<bool> callback)
     {
-        bool consumed = owned.Remove(sku);
-        Debug.Log("InAppManager: consume " + sku + " -> " + consumed);
+        Debug.Log("InAppManager: consume " + sku);
         if (callback != null)
-            callback(consumed);
+            callback(false);
     }
 }
