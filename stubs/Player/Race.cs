@@ -52,13 +52,13 @@ public static partial class Scenes
         return new Vector3(MapSize / 2f + radius * Mathf.Sin(a), 0f, MapSize / 2f + radius * Mathf.Cos(a));
     }
 
-    /// <summary>Spawn points, checkpoints and objects of one mode, in the terrain's own coordinates.</summary>
     /// <summary>A point of the terrain at its height, in the terrain's own coordinates.</summary>
     static Vector3 Ground(TerrainData data, Vector3 p)
     {
         return new Vector3(p.x, data.GetInterpolatedHeight(p.x / MapSize, p.z / MapSize), p.z);
     }
 
+    /// <summary>Spawn points, checkpoints and objects of one mode, in the terrain's own coordinates.</summary>
     static Transform Mode(Transform parent, string name, int checkpoints, bool track)
     {
         TerrainData data = parent.GetComponent<Terrain>().terrainData;
