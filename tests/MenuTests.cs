@@ -271,7 +271,7 @@ public class MenuTests
         PlayerLoop.LoadScene("MenuScene");
         PlayerLoop.Frame();
         Assert.True(music.Released);
-        Assert.NotEqual(track, PlayerProfile.Instance.LastTrackIndex);
+        Assert.Equal((track + 1) % 3, PlayerProfile.Instance.LastTrackIndex);
         FMOD.Studio.EventInstance next = FMOD.Studio.System.Instances.Single(e => e.Playing && e.Path.StartsWith("event:/Music/"));
         Assert.Equal("event:/Music/Menu" + (PlayerProfile.Instance.LastTrackIndex + 1), next.Path);
     }

@@ -106,6 +106,7 @@ public static partial class Scenes
         MusicEmitter emitter = sm.GetComponent<MusicEmitter>();
         emitter.FMOD_event = music;
         emitter.FMOD_event_parameter = "Intensity";
+        emitter.enabled = false; // the SoundManager starts the music
     }
 
     // --- MenuScene ---

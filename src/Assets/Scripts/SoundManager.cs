@@ -49,13 +49,13 @@ public class SoundManager : MonoBehaviour
         return eventInstance;
     }
 
-    // the music its MusicEmitter picks from its pool: random or the next track, by the profile
+    // switches on its MusicEmitter, which picks the music from its pool: random or the next track, by the profile
     public void PlayRandomMusicFromPool()
     {
         MusicEmitter emitter = GetComponent<MusicEmitter>();
         if (emitter != null)
         {
-            emitter.OnGameStateChanged(GameState.Starting);
+            emitter.enabled = true;
         }
     }
 }
