@@ -1,5 +1,5 @@
-// Stand-in for Unity's animation API (the engine is not available here): no clips are sampled; states
-// keep their time, which runs with scaled game time (Time.time) from when they start, one second long.
+// Stand-in for Unity's animation API (the engine is not available here): no clips are sampled; an Animator's
+// state runs with scaled game time (Time.time) from when it starts, one second long; an Animation's states keep the time set.
 using System.Collections.Generic;
 
 namespace UnityEngine;
