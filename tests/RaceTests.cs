@@ -224,6 +224,28 @@ public class RaceTests
     }
 
     [Fact]
+    public void DistanceTraveledGrowsOverTheWayBackToTheLineAndOnIntoTheNextLap()
+    {
+        GameLogic logic = QuickRace(GameMode.Race, "click QuickRace.OnLengthChange 1");
+        List<CheckPoint> cps = logic.GetComponent<GameModeCircuitRace>().Checkpoints;
+        Driver player = logic.PlayerVehicle;
+        for (int i = 0; i < cps.Count; i++)
+            Pass(cps[i].transform);
+        Vector3 last = cps[cps.Count - 1].transform.position, line = cps[0].transform.position;
+        var way = new List<float>();
+        foreach (float f in new[] { 0.3f, 0.6f, 0.9f })
+        {
+            player.transform.position = last + (line - last) * f + Vector3.up * 20f;
+            PlayerLoop.Frame();
+            way.Add(player.DistanceTraveled);
+        }
+        Pass(cps[0].transform);
+        way.Add(player.DistanceTraveled);
+        Assert.True(way[0] > 0.8f && way[2] < 1f, string.Join(" ", way));
+        Assert.Equal(way.OrderBy(d => d), way);
+    }
+
+    [Fact]
     public void KnockoutOutsTheLastCarOnceAllOthersAreALapAheadAndThePlayerOutEndsTheRace()
     {
         GameLogic logic = QuickRace(GameMode.Knockout);

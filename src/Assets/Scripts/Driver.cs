@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -140,11 +141,25 @@ public abstract class Driver : MonoBehaviour
 		CarController.brakeOnSteer = value;
 	}
 
+	// Steps spline_travel to the nearest point of the spline within ten metres of where it was.
 	protected void StepSplineTravel()
 	{
-		if (spline != null)
+		if (spline == null)
 		{
-			spline_travel = spline.GetNearestPointTF(transform.position);
+			return;
+		}
+		float metre = 1f / Mathf.Max(1f, spline.Length);
+		float from = spline_travel;
+		float nearest = float.MaxValue;
+		for (int i = -10; i <= 10; i++)
+		{
+			float tf = Mathf.Repeat(from + i * metre, 1f);
+			float distance = (spline.InterpolateFast(tf) - transform.position).sqrMagnitude;
+			if (distance < nearest)
+			{
+				nearest = distance;
+				spline_travel = tf;
+			}
 		}
 	}
 
@@ -165,8 +180,23 @@ public abstract class Driver : MonoBehaviour
 		}
 		float segment = Vector3.Distance(prevTarget.position, Target.position);
 		float progress = Mathf.Clamp(segment - Vector3.Distance(transform.position, Target.position), 0f, segment);
-		float trackLength = Mathf.Max(1f, GameLogic.Instance.trackLength);
-		DistanceTraveled = Mathf.Max(0, currentLap - 1) + (passedDistance + progress) / trackLength;
+		DistanceTraveled = Mathf.Max(0, currentLap - 1) + (passedDistance + progress) / LapLength();
+	}
+
+	// The track's length, and on a circuit the way from the last checkpoint back to the first too.
+	private float LapLength()
+	{
+		List<CheckPoint> circuit = null;
+		if (GameLogic.Instance.GameMode == GameMode.Race)
+		{
+			circuit = GameLogic.Instance.GetComponent<GameModeCircuitRace>().Checkpoints;
+		}
+		else if (GameLogic.Instance.GameMode == GameMode.Knockout)
+		{
+			circuit = GameLogic.Instance.GetComponent<GameModeKnockout>().Checkpoints;
+		}
+		float closing = circuit != null && circuit.Count > 1 ? Vector3.Distance(circuit[circuit.Count - 1].transform.position, circuit[0].transform.position) : 0f;
+		return Mathf.Max(1f, GameLogic.Instance.trackLength + closing);
 	}
 
 	// Upside down or hardly moving for five seconds while racing.
