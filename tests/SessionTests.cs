@@ -19,6 +19,11 @@ public class SessionTests
         Play.Steps("wait 5");
         Assert.Equal(GameState.Racing, logic.GameState);
         Assert.Contains(FMOD.Studio.System.Instances, e => e.Path == "event:/VoiceOver" && e.StartCount > 0);
+        // the race's music: after the menu's second track, the pool's next one, picked once, at the music volume
+        FMOD.Studio.EventInstance music = FMOD.Studio.System.Instances.Single(e => e.Path.StartsWith("event:/Music/Race") && !e.Released);
+        Assert.Equal("event:/Music/Race1", music.Path);
+        Assert.Equal(0, PlayerProfile.Instance.LastTrackIndex);
+        Assert.Equal(PlayerProfile.Instance.MusicVolume, music.Volume);
         Assert.Matches("Speed value: [1-9][0-9]* MPH", Play.Screen());
 
         Play.Steps("click GameLogic.OnPause");

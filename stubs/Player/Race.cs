@@ -129,7 +129,6 @@ public static partial class Scenes
     static void MapScene()
     {
         Camera();
-        SoundManagerObject("event:/Music/Race1", "event:/Music/Race2");
         InputManager input = Add<InputManager>("InputManager", null);
         input.InputHolder = Make("InputHolder", input.transform);
 
@@ -167,6 +166,7 @@ public static partial class Scenes
         logic.Rescue.onClick.AddListener(() => logic.PlayerVehicle.Rescue());
         foreach (Component panel in new Component[] { logic.ResultsPanel, logic.IngameMessage, logic.WrongCheckpoint, logic.CompassPanel })
             panel.gameObject.SetActive(false);
+        SoundManagerObject("event:/Music/Race1", "event:/Music/Race2");
     }
 
     /// <summary>What a vehicle prefab needs to race: its camera, the compass arrow and the motor sound.</summary>
