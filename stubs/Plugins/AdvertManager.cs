@@ -1,5 +1,5 @@
 // Stand-in for the game's advertising plug-in (AdvertManager: interstitials and rewarded videos).
-// The real ad networks are not available here: no ad ever loads unless a test sets AdsAvailable.
+// The real ad networks are not available here: no ad ever loads, no video is ever watched.
 using System;
 using UnityEngine;
 
@@ -17,14 +17,11 @@ public class AdvertManager
         }
     }
 
-    // False: there is no ad network. A test may set it to pretend ads load and are watched.
-    public bool AdsAvailable { get; set; }
-
     public void LoadInterstitial(Action<bool> callback)
     {
-        Debug.Log("AdvertManager: load interstitial -> " + AdsAvailable);
+        Debug.Log("AdvertManager: load interstitial -> False");
         if (callback != null)
-            callback(AdsAvailable);
+            callback(false);
     }
 
     public void ShowInterstitial()
@@ -34,16 +31,16 @@ public class AdvertManager
 
     public void LoadRewardVideo(Action<bool> callback)
     {
-        Debug.Log("AdvertManager: load reward video -> " + AdsAvailable);
+        Debug.Log("AdvertManager: load reward video -> False");
         if (callback != null)
-            callback(AdsAvailable);
+            callback(false);
     }
 
-    // The callback says whether the video was watched to the end.
+    // The callback says whether the video was watched to the end: never, here.
     public void ShowRewardVideo(Action<bool> callback)
     {
-        Debug.Log("AdvertManager: show reward video (nothing shown) -> " + AdsAvailable);
+        Debug.Log("AdvertManager: show reward video (nothing shown)");
         if (callback != null)
-            callback(AdsAvailable);
+            callback(false);
     }
 }

@@ -210,12 +210,6 @@ namespace FMOD.Studio
             Value = value;
             return RESULT.OK;
         }
-
-        public RESULT getValue(out float value)
-        {
-            value = Value;
-            return RESULT.OK;
-        }
     }
 
     public static class UnityUtil

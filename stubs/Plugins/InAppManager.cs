@@ -33,7 +33,7 @@ public class InAppManager
     }
 
     // Null: no store, so no SKU details.
-    public List<SkuInfo> Skus { get; set; }
+    public List<SkuInfo> Skus { get { return null; } }
 
     // Answer to the next purchase; used once, then back to RESULT_BILLING_UNAVAILABLE. Only a test sets it.
     public PurchaseResponse NextResponse { get; set; } = PurchaseResponse.RESULT_BILLING_UNAVAILABLE;

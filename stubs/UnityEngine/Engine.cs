@@ -16,10 +16,7 @@ public static class Debug
     public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
     public static void LogError(object message) { Console.WriteLine("Error: " + message); }
     public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
-    public static void DrawLine(Vector3 start, Vector3 end) { }
     public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-    public static void DrawRay(Vector3 start, Vector3 dir) { }
-    public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 }
 
 /// <summary>The player's preferences, kept in one file whose path the host sets.</summary>
@@ -70,9 +67,6 @@ public static class PlayerPrefs
         return b.ToString();
     }
 
-    public static bool HasKey(string key) { return Values.ContainsKey(key); }
-    public static void DeleteKey(string key) { Values.Remove(key); }
-    public static void DeleteAll() { Values.Clear(); }
 
     public static void SetInt(string key, int value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); }
     public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", CultureInfo.InvariantCulture); }

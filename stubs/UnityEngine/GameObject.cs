@@ -58,8 +58,6 @@ public sealed class GameObject : Object
 
     internal void SetActiveQuietly(bool value) { activeSelfValue = value; }
 
-    public bool CompareTag(string value) { return tag == value; }
-
     internal Component AttachQuietly(Type type)
     {
         Component c = (Component)Activator.CreateInstance(type, true);
@@ -110,10 +108,6 @@ public sealed class GameObject : Object
 
     public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed); }
 
-    public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type); }
-
-    public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-
     public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
 
     public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
@@ -134,10 +128,6 @@ public sealed class GameObject : Object
         foreach (Transform child in go.transform) Collect(child.gameObject, includeInactive, found);
     }
 
-    public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-    public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
     public void SendMessage(string methodName, object value, SendMessageOptions options)
     {
         bool received = false;
@@ -145,12 +135,6 @@ public sealed class GameObject : Object
             received |= PlayerLoop.Invoke(b, methodName, value);
         if (!received && options == SendMessageOptions.RequireReceiver)
             Debug.LogError("SendMessage " + methodName + " has no receiver!");
-    }
-
-    public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-    {
-        foreach (GameObject go in GetComponentsInChildren<Transform>().Select(t => t.gameObject))
-            go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
     }
 
     /// <summary>The components of the scene (not of prefabs), optionally with inactive objects.</summary>
@@ -181,8 +165,6 @@ public sealed class GameObject : Object
 
     public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
 
-    public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
     public static GameObject[] FindGameObjectsWithTag(string tag)
     {
         return scene.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
@@ -203,12 +185,9 @@ public class Component : Object
     public Collider collider { get { return GetComponent<Collider>(); } }
     public Renderer renderer { get { return GetComponent<Renderer>(); } }
     public Animation animation { get { return GetComponent<Animation>(); } }
-    public Camera camera { get { return GetComponent<Camera>(); } }
 
     public T GetComponent<T>() { return owner.GetComponent<T>(); }
     public Component GetComponent(Type type) { return owner.GetComponent(type); }
-    public Component GetComponent(string type) { return owner.GetComponent(type); }
-    public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
     public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
     public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
     public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
@@ -224,16 +203,9 @@ public class Component : Object
         return default(T);
     }
 
-    public bool CompareTag(string value) { return owner.tag == value; }
-
     public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
     {
         owner.SendMessage(methodName, value, options);
-    }
-
-    public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-    {
-        owner.BroadcastMessage(methodName, value, options);
     }
 }
 
@@ -269,26 +241,4 @@ public class Coroutine : YieldInstruction
 public class MonoBehaviour : Behaviour
 {
     public Coroutine StartCoroutine(IEnumerator routine) { return PlayerLoop.StartCoroutine(this, routine); }
-
-    public Coroutine StartCoroutine(string methodName)
-    {
-        MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        return StartCoroutine((IEnumerator)m.Invoke(this, null));
-    }
-
-    public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-
-    public void StopCoroutine(IEnumerator routine) { PlayerLoop.StopCoroutines(this, routine); }
-
-    public void StopAllCoroutines() { PlayerLoop.StopCoroutines(this, null); }
-
-    public void Invoke(string methodName, float time) { StartCoroutine(InvokeLater(methodName, time)); }
-
-    IEnumerator InvokeLater(string methodName, float time)
-    {
-        yield return new WaitForSeconds(time);
-        PlayerLoop.Invoke(this, methodName, null);
-    }
-
-    public static void print(object message) { Debug.Log(message); }
 }

@@ -6,19 +6,17 @@ namespace UnityEngine;
 
 public enum KeyCode
 {
-    None, Backspace, Tab, Return, Escape, P, R,
-    UpArrow, DownArrow, RightArrow, LeftArrow, LeftShift, RightShift
+    None, Tab, Escape, P,
+    UpArrow, DownArrow, RightArrow, LeftArrow
 }
 
 public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
 public struct Touch
 {
-    public int fingerId { get; set; }
     public Vector2 position { get; set; }
     public Vector2 deltaPosition { get; set; }
     public TouchPhase phase { get; set; }
-    public int tapCount { get; set; }
 }
 
 public static class Input

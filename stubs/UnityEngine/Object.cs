@@ -16,8 +16,6 @@ public class Object
 
     public virtual string name { get { return objectName; } set { objectName = value; } }
 
-    public int GetInstanceID() { return instanceID; }
-
     static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
     public static bool operator ==(Object a, Object b)
@@ -47,11 +45,6 @@ public class Object
         Object copy = (Object)MemberwiseClone();
         typeof(Object).GetField("instanceID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, ++lastInstanceID);
         return copy;
-    }
-
-    public static T Instantiate<T>(T original) where T : Object
-    {
-        return (T)Instantiate((Object)original);
     }
 
     public static Object Instantiate(Object original)

@@ -51,7 +51,6 @@ public class Rigidbody : Component
     public Rigidbody() { Physics.shapeVersion++; }
 
     public float mass { get => m_Mass; set => m_Mass = Math.Max(value, 1e-7f); }
-    public float drag { get; set; }
     public float angularDrag { get; set; } = 0.05f;
     public bool useGravity { get; set; } = true;
     public bool isKinematic { get; set; }
@@ -152,7 +151,6 @@ public class Rigidbody : Component
 
         Vector3 v = m_Velocity + (a[0] * invMass + a[3]) * dt + a[1] * invMass + a[2];
         if (useGravity) v += Physics.gravity * dt;
-        v *= Math.Max(0f, 1f - drag * dt);
 
         // the torque through the inverse of the diagonal tensor, in body space
         Vector3 inertia = inertiaTensor, b = a[4] * dt + a[5];
@@ -629,10 +627,11 @@ public static class Physics
         UpdateTriggers();
     }
 
-    // Safety net: a body whose centre of mass sank under a terrain (height field, or mesh on the Terrain layer) is lifted onto it.
+    // The bodies on the ground since the last step.
     static HashSet<Rigidbody> touching = new HashSet<Rigidbody>();
 
-    // ... and it has struck the ground: OnCollisionEnter, then OnCollisionStay while it stays on it, OnCollisionExit when it leaves.
+    // Safety net: a body whose centre of mass sank under a terrain (height field, or mesh on the Terrain layer) is lifted onto it,
+    // and it has struck the ground: OnCollisionEnter, then OnCollisionStay while it stays on it, OnCollisionExit when it leaves.
     static void KeepAboveGround(Rigidbody rb, bool touched)
     {
         Vector3 c = rb.worldCenterOfMass, p, n, v = rb.velocity;

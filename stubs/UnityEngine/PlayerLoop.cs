@@ -47,8 +47,6 @@ public static class PlayerLoop
         return prefabs.TryGetValue(path, out go) ? go : null;
     }
 
-    public static bool HasScene(string name) { return scenes.ContainsKey(name); }
-
     /// <summary>Destroys the current scene's objects (but those kept on load) and builds the named one.</summary>
     public static void LoadScene(string name)
     {
@@ -302,7 +300,6 @@ public class AsyncOperation : YieldInstruction
 {
     public float progress { get; internal set; }
     public bool isDone { get { return progress >= 1f; } }
-    public bool allowSceneActivation = true;
 }
 
 public static class Time
@@ -331,7 +328,6 @@ public static class Application
     public static int targetFrameRate = -1;
     public static bool isQuitting { get; private set; }
     public static string loadedLevelName { get { return PlayerLoop.LoadedLevel; } }
-    public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
     public static void LoadLevel(string name) { PlayerLoop.RequestLoad(name, null); }
 
@@ -348,5 +344,3 @@ public static class Application
         isQuitting = true;
     }
 }
-
-public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer }

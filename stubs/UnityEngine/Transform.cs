@@ -85,7 +85,6 @@ public class Transform : Component, IEnumerable
     }
 
     public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-    public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
     public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
     public Vector3 right { get { return rotation * Vector3.right; } }
@@ -118,8 +117,6 @@ public class Transform : Component, IEnumerable
         else rotation = q * rotation;
     }
 
-    public void Translate(Vector3 translation) { position += TransformDirection(translation); }
-
     /// <summary>Finds a child by name or by a path such as "a/b", inactive children too.</summary>
     public Transform Find(string path)
     {
@@ -136,11 +133,4 @@ public class Transform : Component, IEnumerable
     }
 
     public Transform FindChild(string path) { return Find(path); }
-
-    public bool IsChildOf(Transform p)
-    {
-        for (Transform t = this; t != null; t = t.parentTransform)
-            if (t == p) return true;
-        return false;
-    }
 }

@@ -8,17 +8,17 @@ public delegate void CollectibleHitHandler(Collectible m, Driver driver);
 /// </summary>
 public class Collectible : MonoBehaviour
 {
-    public Driver nearestAI;
+	public Driver nearestAI;
 
-    public event CollectibleHitHandler CollectibleHandler;
+	public event CollectibleHitHandler CollectibleHandler;
 
-    void OnTriggerEnter(Collider other)
-    {
-        if (GameLogic.Instance.GameState != GameState.Racing)
-            return;
+	void OnTriggerEnter(Collider other)
+	{
+		if (GameLogic.Instance.GameState != GameState.Racing)
+			return;
 
-        Driver driver = GameLogic.Instance.vehicles[Convert.ToInt32(other.name)];
-        if (CollectibleHandler != null)
-            CollectibleHandler(this, driver);
-    }
+		Driver driver = GameLogic.Instance.vehicles[Convert.ToInt32(other.name)];
+		if (CollectibleHandler != null)
+			CollectibleHandler(this, driver);
+	}
 }
