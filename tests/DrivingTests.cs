@@ -9,12 +9,7 @@ public class DrivingTests
     /// setup steps in the quick race menu, then the control scheme; waits the given seconds on the map.</summary>
     static DriverPlayer QuickRace(string setup, InputType scheme, float wait)
     {
-        Play.Start();
-        Play.Steps("click LanguageSelector.OnSelect click MenuLogic.OnBackMenu click MenuLogic.OnShowMenu QuickRaceMenu " + setup +
-            " click QuickRace.OnChangeMap 1 click QuickRace.OnSelect click MenuLogic.OnShowMenu GarageMenu wait 0.1 click Garage.OnStart");
-        PlayerProfile.Instance.InputType = scheme;
-        Play.Steps("click MenuLogic.OnStartGame wait 1 wait " + wait);
-        return GameLogic.Instance.PlayerVehicle;
+        return Play.QuickRace(setup, wait, scheme).PlayerVehicle;
     }
 
     /// <summary>A free ride, racing.</summary>

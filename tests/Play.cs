@@ -26,16 +26,18 @@ static class Play
     }
 
     /// <summary>Runs the steps as typed on the command line.</summary>
-    public static void Steps(string steps)
+    public static void Steps(string steps) { Host.Steps(steps); }
+
+    /// <summary>A quick race on GreenFields through the menus, the garage and the loading screen: the given steps
+    /// in the quick race menu, the control scheme, then the seconds given on the map after the first.</summary>
+    public static GameLogic QuickRace(string setup, float seconds, InputType scheme = InputType.TouchAutoGas)
     {
-        string[] words = { "wait", "click", "key", "drag", "drive", "screen" };
-        var step = new System.Collections.Generic.List<string>();
-        foreach (string w in steps.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-        {
-            if (words.Contains(w) && step.Count > 0) { Host.Run(step.ToArray()); step.Clear(); }
-            step.Add(w);
-        }
-        if (step.Count > 0) Host.Run(step.ToArray());
+        Start();
+        Steps("click LanguageSelector.OnSelect click MenuLogic.OnBackMenu click MenuLogic.OnShowMenu QuickRaceMenu wait 0.1 " + setup +
+            " click QuickRace.OnChangeMap 1 click QuickRace.OnSelect click MenuLogic.OnShowMenu GarageMenu wait 0.1 click Garage.OnStart");
+        PlayerProfile.Instance.InputType = scheme;
+        Steps("click MenuLogic.OnStartGame wait 1 wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        return GameLogic.Instance;
     }
 
     /// <summary>What the screen step prints.</summary>

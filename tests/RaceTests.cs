@@ -10,14 +10,12 @@ public class RaceTests
     /// <summary>A quick race on GreenFields through the menus, the garage and the loading screen, racing after the countdown.</summary>
     static GameLogic QuickRace(GameMode mode, string setup = "")
     {
-        Play.Start();
-        Play.Steps("click LanguageSelector.OnSelect click MenuLogic.OnBackMenu click MenuLogic.OnShowMenu QuickRaceMenu wait 0.1");
-        while (GameSettings.Instance.GameMode != mode)
-            Play.Steps("click QuickRace.OnGameModeChange 1");
-        Play.Steps(setup + " click QuickRace.OnChangeMap 1 click QuickRace.OnSelect click MenuLogic.OnShowMenu GarageMenu " +
-            "click Garage.OnStart click MenuLogic.OnStartGame wait 1 wait 3");
-        Assert.Equal(GameState.Racing, GameLogic.Instance.GameState);
-        return GameLogic.Instance;
+        // the menu starts at Jam and goes round the modes one click at a time
+        string modes = string.Concat(Enumerable.Repeat("click QuickRace.OnGameModeChange 1 ", ((int)mode + 5) % 6));
+        GameLogic logic = Play.QuickRace(modes + setup, 3f);
+        Assert.Equal(mode, GameSettings.Instance.GameMode);
+        Assert.Equal(GameState.Racing, logic.GameState);
+        return logic;
     }
 
     /// <summary>A career event through the career menu with the coins it asks, racing after the countdown.</summary>

@@ -7,11 +7,7 @@ public class SessionTests
     [Fact]
     public void RaceSessionCountsDownPausesResumesChangesCameraAndGoesBackToTheMenu()
     {
-        Play.Start();
-        Play.Steps("click LanguageSelector.OnSelect click MenuLogic.OnBackMenu click MenuLogic.OnShowMenu QuickRaceMenu " +
-            "click QuickRace.OnGameModeChange -1 click QuickRace.OnChangeMap 1 click QuickRace.OnSelect " +
-            "click MenuLogic.OnShowMenu GarageMenu wait 0.1 click Garage.OnStart click MenuLogic.OnStartGame wait 1");
-        GameLogic logic = GameLogic.Instance;
+        GameLogic logic = Play.QuickRace("click QuickRace.OnGameModeChange -1", 0f);
         Assert.Equal("GreenFields", Application.loadedLevelName);
         Assert.Equal(GameState.Starting, logic.GameState);
         Assert.Contains("CountDownPanel", Play.Screen());

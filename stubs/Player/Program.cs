@@ -23,10 +23,16 @@ public static class Host
             else steps.Add(args[i]);
         }
         Start(prefs);
-        // a step is a word and the arguments up to the next step word
+        Steps(string.Join(" ", steps));
+        PlayerPrefs.Save();
+    }
+
+    /// <summary>Carries out the steps as typed: a step is a word and the arguments up to the next step word.</summary>
+    public static void Steps(string typed)
+    {
         string[] words = { "wait", "click", "key", "drag", "drive", "screen" };
         var current = new List<string>();
-        foreach (string word in steps.SelectMany(s => s.Split(' ', StringSplitOptions.RemoveEmptyEntries)))
+        foreach (string word in typed.Split(' ', StringSplitOptions.RemoveEmptyEntries))
         {
             if (words.Contains(word) && current.Count > 0)
             {
@@ -36,7 +42,6 @@ public static class Host
             current.Add(word);
         }
         if (current.Count > 0) Run(current.ToArray());
-        PlayerPrefs.Save();
     }
 
     /// <summary>Starts the player: a clean engine, the scenes and prefabs registered, MenuScene loaded.</summary>
