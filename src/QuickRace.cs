@@ -133,7 +133,7 @@ public class QuickRace : MonoBehaviour
 		CurrentMapIndex = tempMap;
 	}
 
-	void Start()
+	void OnEnable()
 	{
 		if (GameSettings.Instance.GameMode == GameMode.Freeride)
 		{

@@ -174,6 +174,32 @@ public class MenuTests
     }
 
     [Fact]
+    public void CareerAndQuickRaceEachStartTheRaceTheyShowAfterTheOtherWasBrowsed()
+    {
+        ToMainMenu();
+        CareerSettings.sCareerEvent first = CareerSettings.Instance.Career[0];
+        PlayerProfile.Instance.Coins = 500;
+        Play.Steps("click MenuLogic.OnShowMenu CareerMenu wait 0.1 key Escape click MenuLogic.OnShowMenu QuickRaceMenu wait 0.1 " +
+            "click QuickRace.OnGameModeChange 1 click QuickRace.OnGameModeChange 1 click QuickRace.OnGameModeChange 1 key Escape " +
+            "click MenuLogic.OnShowMenu CareerMenu wait 0.1 click Career.OnNext MenuLogic click Garage.OnStart click MenuLogic.OnStartGame wait 2");
+        Assert.Equal(first._GameMode, GameSettings.Instance.GameMode);
+        Assert.Equal(first._Map, Application.loadedLevelName);
+        Assert.Equal(first._Opponents.Length + 1, GameLogic.Instance.vehicles.Count);
+        Assert.DoesNotContain("Exception", Play.Log.ToString());
+
+        // the career's Island Dash (A to B on the locked Hawaii) browsed, Quick Race shows and starts its own map
+        ToMainMenu();
+        Play.Steps("click MenuLogic.OnShowMenu QuickRaceMenu wait 0.1 click QuickRace.OnChangeMap 1 key Escape " +
+            "click MenuLogic.OnShowMenu CareerMenu wait 0.1 click Career.OnCareerEventChange 4 key Escape click MenuLogic.OnShowMenu QuickRaceMenu wait 0.1");
+        QuickRace quick = Play.Script<QuickRace>();
+        Assert.Equal(Locale.Get("gamemode.AB RACE"), quick.GameModeText.text);
+        Assert.Equal(Locale.Get("GreenFields"), quick.MapNameText.text);
+        Play.Steps("click QuickRace.OnSelect click MenuLogic.OnShowMenu GarageMenu wait 0.1 click Garage.OnStart click MenuLogic.OnStartGame wait 2");
+        Assert.Equal(GameMode.ABRace, GameSettings.Instance.GameMode);
+        Assert.Equal("GreenFields", Application.loadedLevelName);
+    }
+
+    [Fact]
     public void QuickRaceCyclesItsSettingsAtBothEnds()
     {
         ToMainMenu();

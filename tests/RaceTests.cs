@@ -77,7 +77,9 @@ public class RaceTests
         PassLap(race.Checkpoints, 1);
         Results();
 
-        // the map the event unlocks comes first, then the results
+        // the maps the event unlocks come first, the last one first, then the results
+        Assert.Contains("RewardText value: Hawaii", Play.Screen());
+        Play.Steps("click GameLogic.OnRewardNextButton");
         Assert.Contains("RewardText value: Autumn", Play.Screen());
         Play.Steps("click GameLogic.OnRewardNextButton wait 0.6");
         Assert.True(logic.ResultsPanel.gameObject.activeSelf);
