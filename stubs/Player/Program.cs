@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -166,14 +167,14 @@ public static class Host
         Input.SetKey(KeyCode.RightArrow, false);
     }
 
-    /// <summary>Each active Text as "name: text", then the active menus and panels.</summary>
+    /// <summary>Each active and enabled Text as "name: text", then the active menus, panels, stars, result buttons and notices.</summary>
     public static string Screen()
     {
         StringBuilder b = new StringBuilder();
-        foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
+        foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled))
             b.AppendLine(t.name + ": " + t.text);
         var panels = Resources.FindObjectsOfTypeAll<Transform>().Select(t => t.gameObject)
-            .Where(g => g.activeInHierarchy && g.GetComponent<Text>() == null && new[] { "Menu", "Panel", "Selector", "Lock" }.Any(g.name.Contains))
+            .Where(g => g.activeInHierarchy && g.GetComponent<Text>() == null && Regex.IsMatch(g.name, "Menu|Panel|Selector|Lock|Star[0-9]|RestartButton|DoubleRewardButton|WrongCheckpoint"))
             .Select(g => g.name);
         b.AppendLine("panels: " + string.Join(", ", panels));
         return b.ToString();

@@ -141,9 +141,24 @@ public static partial class Scenes
         logic.CountDownPanel.gameObject.AddComponent<Animator>();
         logic.CountDownLabel = Add<Text>("CountDown value", logic.CountDownPanel.transform);
         logic.ResultsPanel = Add<Image>("ResultsPanel", root.transform);
-        logic.ResultsCareerRewardText = Add<Text>("ResultsCareerReward value", logic.ResultsPanel.transform);
+        Transform results = logic.ResultsPanel.transform;
+        logic.ResultsCareerItemsHolder = Make("ResultsCareerItemsHolder", results);
+        logic.ResultsCareerRewardText = Add<Text>("ResultsCareerReward value", logic.ResultsCareerItemsHolder.transform);
         logic.ResultsCareerRewardText.gameObject.AddComponent<Animator>();
-        logic.ResultsScoreLabel = Add<Text>("ResultsScore value", logic.ResultsPanel.transform);
+        logic.ResultsCareerRewardDoubler = Add<Button>("DoubleRewardButton", logic.ResultsCareerItemsHolder.transform);
+        logic.ResultsRestartButton = Add<Button>("RestartButton", results);
+        logic.ResultCareerEntryFee = Add<Image>("ResultCareerEntryFee", logic.ResultsRestartButton.transform);
+        logic.ResultCareerEntryFeeText = Add<Text>("ResultCareerEntryFeeText value", logic.ResultCareerEntryFee.transform);
+        logic.ResultsShield = Add<Image>("ResultsShield", results);
+        logic.ResultsPosition = Add<Text>("ResultsPosition value", logic.ResultsShield.transform);
+        logic.ResultsPosition2 = Add<Text>("ResultsPosition2 value", logic.ResultsShield.transform);
+        logic.ResultsShield2 = Add<Image>("ResultsShield2", results);
+        logic.ResultsPosition3 = Add<Text>("ResultsPosition3 value", logic.ResultsShield2.transform);
+        logic.ResultsPosition4 = Add<Text>("ResultsPosition4 value", logic.ResultsShield2.transform);
+        logic.ResultsStars = new[] { Add<Image>("ResultsStar1", results), Add<Image>("ResultsStar2", results), Add<Image>("ResultsStar3", results) };
+        logic.ResultTitle = Add<Text>("ResultTitle value", results);
+        logic.ResultLabel = Add<Text>("ResultLabel value", results);
+        logic.ResultsScoreLabel = Add<Text>("ResultsScore value", results);
         logic.resultsPositionLabels = Enumerable.Range(0, 6).Select(i =>
         {
             ResultsPositionLabel label = Add<ResultsPositionLabel>("ResultsRow" + i, logic.ResultsPanel.transform);
@@ -151,7 +166,8 @@ public static partial class Scenes
             return Fill(label);
         }).ToArray();
         GameObject hud = Make("HUD", root.transform);
-        logic.positionLabels = Enumerable.Range(0, 6).Select(i => Fill(Add<PositionLabel>("Position" + i, hud.transform))).ToArray();
+        logic.PositionsLabel = Add<Text>("PositionsLabel value", hud.transform);
+        logic.positionLabels = Enumerable.Range(0, 6).Select(i => Fill(Add<PositionLabel>("Position" + i, logic.PositionsLabel.transform))).ToArray();
         logic.TopInfoLabel = Add<Text>("TopInfo value", Make("TopInfoPanel", hud.transform).transform);
         logic.playerSpeed = Add<Text>("Speed value", Make("SpeedPanel", hud.transform).transform);
         logic.RTCam = Make("RTCam", Make("CompassCamera", hud.transform).transform);
@@ -160,8 +176,14 @@ public static partial class Scenes
         logic.Voices = Add<VoiceEmitter>("Voices", root.transform);
         logic.PausePanel = Add<Image>("PausePanel", root.transform);
         logic.PreResultsPanel = Add<Image>("PreResultsPanel", root.transform);
+        logic.PreResultsPanelStateLabel = Add<Text>("PreResultsPanelStateLabel value", logic.PreResultsPanel.transform);
         logic.RewardPanel = Add<Image>("RewardPanel", root.transform);
+        logic.RewardText = Add<Text>("RewardText value", logic.RewardPanel.transform);
+        logic.RewardText2 = Add<Text>("RewardText2 value", logic.RewardPanel.transform);
+        logic.IngameMessage = Add<Image>("IngameMessage", root.transform);
+        logic.IngameMessageText = Add<Text>("IngameMessageText value", logic.IngameMessage.transform);
         logic.CompassPanel = Add<Image>("CompassPanel", hud.transform);
+        logic.DistanceLabel = Add<Text>("DistanceLabel value", logic.CompassPanel.transform);
         Fill(logic, 3);
         logic.Rescue.onClick.AddListener(() => logic.PlayerVehicle.Rescue());
         foreach (Component panel in new Component[] { logic.ResultsPanel, logic.IngameMessage, logic.WrongCheckpoint, logic.CompassPanel })

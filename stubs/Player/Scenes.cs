@@ -166,16 +166,31 @@ public static partial class Scenes
         foreach (string layout in new[] { "TiltManual", "TiltAuto", "TouchManual", "TouchAuto" })
             Make(layout, o.ControlScheme.transform, typeof(Image));
         o.RMSliderButtonText = Label("RMSliderButtonText", options.transform);
-        o.TSSliderButtonText = Label("TSSliderButtonText", options.transform);
+        o.TSSliderButtonText = Label("TSSliderButtonText", o.TiltScreenSwitch.transform);
         o.BASliderButtonText = Label("BASliderButtonText", options.transform);
         Fill(o, 4);
 
         GameObject career = Make("CareerMenu", root.transform, typeof(Career));
         Title("career.title", career.transform);
+        Career careerScript = career.GetComponent<Career>();
+        careerScript.RewardPlate = Add<Image>("RewardPlate", career.transform);
+        Transform plate = careerScript.RewardPlate.transform;
+        careerScript.RewardStars = new[] { Add<Image>("Star1", plate), Add<Image>("Star2", plate), Add<Image>("Star3", plate) };
+        careerScript.Position = Add<Text>("Position value", plate);
+        careerScript.PositionBASZ = Add<Text>("PositionBASZ value", plate);
         Fill(career.GetComponent<Career>(), 4);
 
         GameObject quick = Make("QuickRaceMenu", root.transform, typeof(QuickRace));
         Title("quickrace.title", quick.transform);
+        QuickRace q = quick.GetComponent<QuickRace>();
+        q.Lock = Add<Image>("Lock", quick.transform);
+        q.LockEventImage = Add<Image>("LockEventImage", q.Lock.transform);
+        q.LengthHolder = Make("LengthHolder", quick.transform);
+        q.LengthText = Add<Text>("LengthText value", q.LengthHolder.transform);
+        q.DifficultyHolder = Make("DifficultyHolder", quick.transform);
+        q.DifficultyText = Add<Text>("DifficultyText value", q.DifficultyHolder.transform);
+        q.OpponentsHolder = Make("OpponentsHolder", quick.transform);
+        q.OpponentText = Add<Text>("OpponentText value", q.OpponentsHolder.transform);
         Fill(quick.GetComponent<QuickRace>(), 7);
 
         GameObject garage = Make("GarageMenu", root.transform, typeof(Garage));
@@ -187,11 +202,16 @@ public static partial class Scenes
         g.BuyButtons = new Button[paints];
         for (int i = 0; i < paints; i++)
         {
-            g.Paint[i] = Fill(Add<PaintButton>("Paint" + i, garage.transform));
+            PaintButton paint = Add<PaintButton>("Paint" + i, garage.transform);
+            paint.unavailable = Add<Image>("unavailable", paint.transform);
+            paint.priceLabel = Add<Text>("priceLabel value", paint.unavailable.transform);
+            g.Paint[i] = Fill(paint);
             g.BuyButtons[i] = Add<Button>("Buy" + i, garage.transform);
         }
         CarView view = Add<CarView>("CarView", garage.transform);
         view.center = g.CarHolder.gameObject;
+        g.Lock = Add<Image>("Lock", garage.transform);
+        g.LockText = Add<Text>("LockText value", g.Lock.transform);
         Fill(g);
 
         GameObject credits = Make("CreditsMenu", root.transform, typeof(Credits));
