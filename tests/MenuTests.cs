@@ -25,7 +25,7 @@ public class MenuTests
             Assert.True(logic.MainMenu.activeSelf);
             Assert.False(menu.activeSelf);
         }
-        Play.Steps("click MenuLogic.OnGetMore wait 0.2 click MenuLogic.OnStartGame wait 0.6");
+        Play.Steps("click MenuLogic.OnGetMore wait 0.2 click MenuLogic.OnStartGame wait 1");
         Assert.Contains("Flurry event: Show More Games", Play.Log.ToString());
         Assert.Equal(GameSettings.Instance.mapPath, Application.loadedLevelName);
         Assert.Equal(1, GameSettings.Instance.lastMenuImage);
@@ -229,6 +229,8 @@ public class MenuTests
         float start = panel.localPosition.y;
         Play.Steps("wait 1");
         Assert.Equal(start + 70f, panel.localPosition.y, 1);
+        Play.Steps("wait 22");
+        Assert.InRange(panel.localPosition.y, start, start + 70f);
         Assert.False(Play.Find("Header").activeSelf);
         Play.Steps("key Escape");
         Assert.True(Play.Find("Header").activeSelf);
@@ -251,7 +253,7 @@ public class MenuTests
             PlayerLoop.LoadScene("LoadingScene");
             PlayerLoop.Frame();
             Assert.Contains("RacePanel", Play.Screen());
-            Assert.Contains("Quote value: Clean lines win races.", Play.Screen());
+            Assert.Contains(Play.Script<LoadingQuotes>().trackRace, q => Play.Screen().Contains("Quote value: " + q));
             Assert.Equal(i % 3 == 0, Play.Screen().Contains("Info value: Tip"));
         }
     }

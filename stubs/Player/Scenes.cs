@@ -115,6 +115,7 @@ public static partial class Scenes
     {
         Camera();
         SoundManagerObject("event:/Music/Menu1", "event:/Music/Menu2", "event:/Music/Menu3");
+        Add<MenuSound>("GUISounds", null);
 
         Header header = Add<Header>("Header", null);
         header.Coins = Add<Text>("Coins value", header.transform);
@@ -172,7 +173,9 @@ public static partial class Scenes
 
         GameObject career = Make("CareerMenu", root.transform, typeof(Career));
         Title("career.title", career.transform);
-        Fill(career.GetComponent<Career>(), 4);
+        Career careerScript = career.GetComponent<Career>();
+        careerScript.GameModeIcon = Enum.GetNames(typeof(GameMode)).Select(m => Add<Image>(m + "Icon", career.transform)).ToArray();
+        Fill(careerScript, 3);
 
         GameObject quick = Make("QuickRaceMenu", root.transform, typeof(QuickRace));
         Title("quickrace.title", quick.transform);
@@ -200,6 +203,13 @@ public static partial class Scenes
         c.GameOver = Make("GameOverPanel", credits.transform);
         Title("credits.gameover", c.GameOver.transform);
         c.Header = header.gameObject;
+        // the credits run 1600 beyond the view: they start over after some 23 s at 70 a second
+        c.scrollrect = Add<ScrollRect>("scrollrect", credits.transform);
+        ((RectTransform)c.scrollrect.transform).sizeDelta = new Vector2(1280f, 720f);
+        c.panel = Add<Image>("panel", c.scrollrect.transform);
+        c.panel.rectTransform.sizeDelta = new Vector2(1280f, 2320f);
+        c.scrollrect.content = c.panel.rectTransform;
+        c.scrollrect.verticalScrollbar = c.scrollbar = Add<Scrollbar>("scrollbar", credits.transform);
         Fill(c).scrollbar.value = 1f;
 
         MenuLogic logic = root.AddComponent<MenuLogic>();
@@ -230,12 +240,12 @@ public static partial class Scenes
         loading.Info.gameObject.SetActive(false);
         loading.quote = Add<Text>("Quote value", loading.transform);
         LoadingQuotes quotes = Add<LoadingQuotes>("Quotes", loading.transform);
-        quotes.jam = new[] { "Keep the gate, keep the lead." };
-        quotes.collector = new[] { "Every pin counts." };
-        quotes.trackRace = new[] { "Clean lines win races." };
-        quotes.ABRace = new[] { "From A to B, the short way." };
-        quotes.KnockOut = new[] { "Last one out each lap." };
-        quotes.Freeride = new[] { "No rules, just the hills." };
+        quotes.jam = new[] { "Keep the gate, keep the lead.", "Hold the gate and the points roll in.", "Bump them off the gate." };
+        quotes.collector = new[] { "Every pin counts.", "The next pin is over the hill.", "Grab it before they do." };
+        quotes.trackRace = new[] { "Clean lines win races.", "Brake late, turn early.", "The lap is won in the corners." };
+        quotes.ABRace = new[] { "From A to B, the short way.", "The straight line is not always the fastest.", "Pick your own road." };
+        quotes.KnockOut = new[] { "Last one out each lap.", "Never be last over the line.", "One lap, one less." };
+        quotes.Freeride = new[] { "No rules, just the hills.", "Go where the road is not.", "Take your time, take the view." };
         loading.quotes = quotes;
         Fill(loading, 3);
     }

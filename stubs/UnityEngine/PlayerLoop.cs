@@ -19,7 +19,10 @@ public static class PlayerLoop
     static int building;
     static string pendingLevel;
     static AsyncOperation pendingOperation;
-    static float fixedTime;
+    static float loadLeft, fixedTime;
+
+    /// <summary>How long an async load takes, in seconds of frames.</summary>
+    const float AsyncLoadSeconds = 0.3f;
 
     /// <summary>The scene loaded last.</summary>
     public static string LoadedLevel { get; private set; }
@@ -73,6 +76,7 @@ public static class PlayerLoop
     {
         pendingLevel = name;
         pendingOperation = operation;
+        loadLeft = operation != null ? AsyncLoadSeconds : 0f;
     }
 
     /// <summary>Runs one frame: fixed step, Update, coroutines, LateUpdate, end of frame.</summary>
@@ -107,7 +111,13 @@ public static class PlayerLoop
             pendingDestroys.Remove(pending);
             Object.DestroyImmediate(pending.Key);
         }
-        if (pendingLevel != null)
+        if (pendingLevel != null && loadLeft > 1e-4f)
+        {
+            // an async load goes on over the frames, its progress rising; the scene switches when it is done
+            pendingOperation.progress = 1f - loadLeft / AsyncLoadSeconds;
+            loadLeft -= Time.unscaledDeltaTime;
+        }
+        else if (pendingLevel != null)
         {
             string level = pendingLevel;
             AsyncOperation operation = pendingOperation;

@@ -8,7 +8,11 @@ using UnityEngine.EventSystems;
 namespace UnityEngine
 {
     // The transform of a UI object (the lead's GameObject makes it the transform when asked).
-    public class RectTransform : Transform { }
+    public class RectTransform : Transform
+    {
+        // The rect's width and height (its anchors together).
+        public Vector2 sizeDelta { get; set; }
+    }
 }
 
 namespace UnityEngine.Events
@@ -122,5 +126,18 @@ namespace UnityEngine.UI
         public float value { get => valueField; set => valueField = Mathf.Clamp01(value); }
     }
 
-    public class ScrollRect : UIBehaviour { }
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content { get; set; }
+        public Scrollbar verticalScrollbar { get; set; }
+
+        // The scrollbar follows the content: 1 with its top at the view's top, 0 when it is scrolled up by
+        // its height beyond the view's (the view is the scroll rect's own rect; pivots at the top).
+        void LateUpdate()
+        {
+            if (content == null || verticalScrollbar == null) return;
+            float range = content.sizeDelta.y - ((RectTransform)transform).sizeDelta.y;
+            verticalScrollbar.value = 1f - content.localPosition.y / range;
+        }
+    }
 }
