@@ -56,13 +56,7 @@ public class MenuTests
     {
         ToMainMenu();
         Play.Steps("click MenuLogic.OnShowMenu OptionsMenu");
-        Options options = Play.Script<Options>();
-        options.sfxSlider.value = 0.3f;
-        options.MusicSlider.value = 0.2f;
-        options.MetricSystemSwitch.value = 1f;
-        options.BreakAssistSlider.value = 3f;
-        options.QualitySlider.value = 1f;
-        Play.Steps("click Options.OnSoundVolume click Options.OnMusicVolume click Options.OnMetricSystem click Options.OnBrakeAssist click Options.OnGraphicsQuality true click Options.OnControl click Options.OnBack");
+        Play.Steps("slide SFX 0.3 slide Music 0.2 slide MetricSystem 1 slide BrakeAssist 3 slide Quality 1 click Options.OnControl click Options.OnBack");
         Assert.Contains("RMSliderButtonText value: KM/H", Play.Screen());
         Assert.Contains("BASliderButtonText value: HIGH", Play.Screen());
         Assert.Equal(TerrainMeshResolution.Half, GameSettings.Instance.TerrainQuality);

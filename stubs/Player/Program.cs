@@ -30,7 +30,7 @@ public static class Host
     /// <summary>Carries out the steps as typed: a step is a word and the arguments up to the next step word.</summary>
     public static void Steps(string typed)
     {
-        string[] words = { "wait", "click", "key", "drag", "drive", "screen" };
+        string[] words = { "wait", "click", "key", "slide", "drag", "touch", "tilt", "drive", "screen" };
         var current = new List<string>();
         foreach (string word in typed.Split(' ', StringSplitOptions.RemoveEmptyEntries))
         {
@@ -60,7 +60,7 @@ public static class Host
             PlayerLoop.Frame();
     }
 
-    /// <summary>Carries out one step: wait, click, key, drag, drive or screen.</summary>
+    /// <summary>Carries out one step: wait, click, key, slide, drag, touch, tilt, drive or screen.</summary>
     public static void Run(params string[] step)
     {
         Console.WriteLine("> " + string.Join(" ", step));
@@ -80,8 +80,18 @@ public static class Host
                 Input.SetKey(key, false);
                 PlayerLoop.Frame();
                 break;
+            case "slide":
+                Slide(step[1], Number(step[2]));
+                PlayerLoop.Frame();
+                break;
             case "drag":
                 Drag(Number(step[1]));
+                break;
+            case "touch":
+                Hold(Number(step[1]), Number(step[2]));
+                break;
+            case "tilt":
+                Tilt(Number(step[1]));
                 break;
             case "drive":
                 Drive(Number(step[1]));
@@ -119,7 +129,11 @@ public static class Host
         object[] values = new object[ps.Length];
         for (int i = 0; i < ps.Length; i++)
             values[i] = i < args.Length ? Argument(args[i], ps[i].ParameterType) : ps[i].DefaultValue;
-        method.Invoke(holder, values);
+        try { method.Invoke(holder, values); }
+        catch (TargetInvocationException e)
+        {
+            Debug.LogException(e.InnerException);
+        }
     }
 
     static object Argument(string arg, Type type)
@@ -131,6 +145,34 @@ public static class Host
         GameObject go = Resources.FindObjectsOfTypeAll<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == arg);
         if (go == null) throw new ArgumentException("no scene object " + arg);
         return type == typeof(GameObject) ? (object)go : go.GetComponent(type);
+    }
+
+    /// <summary>A finger moves the active slider of the name to the value.</summary>
+    static void Slide(string name, float value)
+    {
+        Slider slider = UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.name == name);
+        if (slider == null) Console.WriteLine("no active slider " + name);
+        else slider.value = value;
+    }
+
+    /// <summary>One finger held on the screen at the share of its width for the seconds, then lifted.</summary>
+    static void Hold(float x, float seconds)
+    {
+        Vector2 position = new Vector2(x * UnityEngine.Screen.width, UnityEngine.Screen.height / 2f);
+        for (int i = 0; i < Mathf.RoundToInt(seconds / Time.fixedDeltaTime); i++)
+        {
+            Input.touches = new[] { new Touch { position = position, phase = i == 0 ? TouchPhase.Began : TouchPhase.Stationary } };
+            PlayerLoop.Frame();
+        }
+        Input.touches = new[] { new Touch { position = position, phase = TouchPhase.Ended } };
+        PlayerLoop.Frame();
+        Input.touches = new Touch[0];
+    }
+
+    /// <summary>The device, held upright, turned in the screen's plane until gravity's share along the screen's width is x.</summary>
+    static void Tilt(float x)
+    {
+        Input.acceleration = new Vector3(x, -Mathf.Sqrt(Mathf.Max(0f, 1f - x * x)), 0f);
     }
 
     /// <summary>A finger drag over the car view of the garage.</summary>
@@ -146,7 +188,8 @@ public static class Host
         PlayerLoop.Frame();
     }
 
-    /// <summary>Hands on the wheel: the arrow keys steer the player's car toward its target.</summary>
+    /// <summary>Hands on the wheel: the arrow keys steer the player's car toward its target when it is off
+    /// the nose by more than a share of its distance ahead.</summary>
     static void Drive(float seconds)
     {
         for (int i = 0; i < Mathf.RoundToInt(seconds / Time.fixedDeltaTime); i++)
@@ -156,8 +199,9 @@ public static class Host
             {
                 Vector3 local = player.transform.InverseTransformPoint(player.Target.position);
                 Input.SetKey(KeyCode.UpArrow, true);
-                Input.SetKey(KeyCode.LeftArrow, local.x < -1f);
-                Input.SetKey(KeyCode.RightArrow, local.x > 1f);
+                float margin = Mathf.Max(0f, 0.3f * local.z);
+                Input.SetKey(KeyCode.LeftArrow, local.x < -margin);
+                Input.SetKey(KeyCode.RightArrow, local.x > margin);
             }
             PlayerLoop.Frame();
         }

@@ -162,6 +162,16 @@ public static partial class Scenes
         o.TiltScreenSensitivitySlider = Slider("TiltSensitivity", options.transform, 0.5f, 1.5f, false);
         o.BreakAssistSlider = Slider("BrakeAssist", options.transform, 0f, 3f, true);
         o.QualitySlider = Slider("Quality", options.transform, 1f, 4f, true);
+        o.QualitySlider.value = 4f; // the scene keeps the default quality, so Options.Start moves it only after a choice
+        // each slider calls its handler when moved, as the scene wires them
+        o.sfxSlider.onValueChanged.AddListener(v => o.OnSoundVolume());
+        o.MusicSlider.onValueChanged.AddListener(v => o.OnMusicVolume());
+        o.VoiceSlider.onValueChanged.AddListener(v => o.OnVoiceVolume());
+        o.MetricSystemSwitch.onValueChanged.AddListener(v => o.OnMetricSystem());
+        o.TiltScreenSwitch.onValueChanged.AddListener(v => o.OnTilt());
+        o.TiltScreenSensitivitySlider.onValueChanged.AddListener(v => o.OnSensitivity());
+        o.BreakAssistSlider.onValueChanged.AddListener(v => o.OnBrakeAssist());
+        o.QualitySlider.onValueChanged.AddListener(v => o.OnGraphicsQuality(true));
         o.ControlScheme = Add<Button>("ControlScheme", options.transform);
         foreach (string layout in new[] { "TiltManual", "TiltAuto", "TouchManual", "TouchAuto" })
             Make(layout, o.ControlScheme.transform, typeof(Image));

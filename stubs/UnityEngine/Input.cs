@@ -29,7 +29,8 @@ public static class Input
     public static bool multiTouchEnabled = true;
     public static Touch[] touches = new Touch[0];
     public static Vector3 mousePosition;
-    public static Vector3 acceleration = new Vector3(0f, 0f, -1f);
+    // gravity in the screen's axes; by default the device is held upright in landscape, as while racing
+    public static Vector3 acceleration = new Vector3(0f, -1f, 0f);
 
     public static int touchCount { get { return touches.Length; } }
     public static Touch GetTouch(int index) { return touches[index]; }
@@ -58,6 +59,6 @@ public static class Input
         up.Clear();
         touches = new Touch[0];
         mousePosition = Vector3.zero;
-        acceleration = new Vector3(0f, 0f, -1f);
+        acceleration = new Vector3(0f, -1f, 0f);
     }
 }

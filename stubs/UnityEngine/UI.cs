@@ -14,6 +14,7 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
 
     // A list of listeners called in order by Invoke. Listeners added at run time are not copied by Instantiate.
     [Serializable]
@@ -26,6 +27,20 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToArray()) call();
+        }
+    }
+
+    // The same with one argument, handed to each listener.
+    [Serializable]
+    public class UnityEvent<T0>
+    {
+        [NonSerialized] List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in listeners.ToArray()) call(arg0);
         }
     }
 }
@@ -93,6 +108,12 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
+        // Invoked with the new value whenever the value changes.
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
         float minValueField, maxValueField = 1f, valueField;
         bool wholeNumbersField;
 
@@ -110,7 +131,10 @@ namespace UnityEngine.UI
         void Set(float v)
         {
             v = Mathf.Clamp(v, minValueField, maxValueField);
-            valueField = wholeNumbersField ? Mathf.Round(v) : v;
+            if (wholeNumbersField) v = Mathf.Round(v);
+            if (v == valueField) return;
+            valueField = v;
+            onValueChanged.Invoke(v);
         }
     }
 
