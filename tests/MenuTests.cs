@@ -279,9 +279,15 @@ public class MenuTests
     }
 
     [Fact]
-    public void MenuMusicPlaysTheNextTrackOfThePoolAtTheMusicVolume()
+    public void MenuMusicPlaysTheNextTrackOfThePoolAtTheMusicVolumeAndButtonsClickAtTheEffectsVolume()
     {
         ToMainMenu();
+        PlayerProfile.Instance.SFXVolume = 0.5f;
+        Play.Steps("click MenuSound.PlayEvent 10");
+        FMOD.Studio.EventInstance click = FMOD.Studio.System.Instances.Last(e => e.Path == "event:/GUI");
+        Assert.True(click.Playing);
+        Assert.Equal(0.5f, click.Volume);
+
         FMOD.Studio.EventInstance music = FMOD.Studio.System.Instances.Single(e => e.Playing && e.Path.StartsWith("event:/Music/"));
         Assert.Equal("event:/Music/Menu" + (PlayerProfile.Instance.LastTrackIndex + 1), music.Path);
         Assert.Equal(0.8f, music.Volume);
