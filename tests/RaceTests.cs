@@ -306,6 +306,15 @@ public class RaceTests
         Assert.Equal(new[] { first.identifier + " 1", "Player 1" },
             logic.positionLabels.Take(2).Select(l => l.Name.text + " " + l.Value.text));
         Assert.Equal("Score: 1/10", logic.TopInfoLabel.text);
+        logic.UpdatePositionsLabel();
+        logic.UpdatePositionsLabel();
+        Assert.Equal(logic.vehicles.Count, logic.Positions.Count);
+
+        // a pin picked where the only place left for it is by the cars still moves there, and the game goes on
+        Transform near = collector.Checkpoints.OrderBy(c => Vector3.Distance(c.position, second.transform.position)).First();
+        collector.Checkpoints = new[] { near };
+        Assert.True(System.Threading.Tasks.Task.Run(() => collector.OnVehicleHitCollectibleTrigger(pin, second)).Wait(10000));
+        Assert.Equal(near.position.x, pin.transform.position.x);
     }
 
     [Fact]

@@ -63,8 +63,8 @@ public class DriverPlayer : Driver
 				cam.SetTarget(GameLogic.Instance.PlayerVehicle.transform);
 				Camera.main.transform.LookAt(GameLogic.Instance.PlayerVehicle.transform);
 			}
+			coroutinerunning = false;
 		}
-		coroutinerunning = false;
 		yield break;
 	}
 

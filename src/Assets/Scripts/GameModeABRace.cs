@@ -78,7 +78,7 @@ public class GameModeABRace : MonoBehaviour
     public void OnVehicleHitCheckPointTrigger(CheckPoint m, Driver driver)
 	{
 		int index = Checkpoints.IndexOf (m);
-		if (index == 0) {
+		if (index == 0 && driver.LastCheckpointIndex == -1) {
             driver.currentLap++;
 		}
         if (driver.LastCheckpointIndex + 1 == index || (driver.LastCheckpointIndex == Checkpoints.Count - 1 && index == 0))

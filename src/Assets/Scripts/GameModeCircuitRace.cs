@@ -83,7 +83,7 @@ public class GameModeCircuitRace : MonoBehaviour
             index = driver.LastCheckpointIndex == Checkpoints.Count - 1 ? 0 : index;
             driver.prevTarget = driver.Target;
             driver.Target = Checkpoints[(index + 1) != Checkpoints.Count ? (index + 1) : 0].transform; 
-            driver.nextTarget = Checkpoints[(index + 2) < Checkpoints.Count ? (index + 2) : 1].transform; 
+            driver.nextTarget = Checkpoints[(index + 2) % Checkpoints.Count].transform; 
             if (driver.getType() == DriverType.Computer)
             {
                 driver.need_path = true;

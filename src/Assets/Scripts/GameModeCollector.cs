@@ -272,9 +272,14 @@ public class GameModeCollector : MonoBehaviour
 	{
         bool teleportated = false;
         Transform tr;
+        int tries = 0;
         do
         {
             tr = checkpoints[Random.Range(0, checkpoints.Length)];
+            if (++tries > checkpoints.Length * 10)
+            {
+                break; // no free checkpoint away from the cars: take this one
+            }
 
             bool check = false;
             for (int i = 0; i < collectibles.Count; i++)

@@ -349,7 +349,7 @@ public class GameLogic : MonoBehaviour {
 				if(finished[i].Equals(playerVehicle))
 				{
 					position = i + 1;
-					if(GameSettings.Instance.NumberOfDrivers > 1) PlayerProfile.Instance.RacesWon += 1;
+					if(GameSettings.Instance.NumberOfDrivers > 1 && i == 0) PlayerProfile.Instance.RacesWon += 1;
 				}
 			}
 			
@@ -398,7 +398,7 @@ public class GameLogic : MonoBehaviour {
 				if(finished[i].Equals(playerVehicle))
 				{
 					position = i + 1;
-					if(GameSettings.Instance.NumberOfDrivers > 1) PlayerProfile.Instance.RacesWon += 1;
+					if(GameSettings.Instance.NumberOfDrivers > 1 && i == 0) PlayerProfile.Instance.RacesWon += 1;
 				}
 			}
 			
@@ -497,7 +497,7 @@ public class GameLogic : MonoBehaviour {
 				resultsPositionLabels[i].SetValues(posOrder[i].Key.identifier, text, posOrder[i].Key.carName, (i + 1) + ".",3 - i < 0 ? 0 : 3 - i, posOrder[i].Key.Equals(playerVehicle), GameSettings.Instance.GameType == GameType.Career);
 				if(posOrder[i].Key.Equals(playerVehicle))
 				{
-						if(GameSettings.Instance.NumberOfDrivers > 1) PlayerProfile.Instance.RacesWon += 1;
+						if(GameSettings.Instance.NumberOfDrivers > 1 && i == 0) PlayerProfile.Instance.RacesWon += 1;
 					
 				}
 			}
@@ -810,8 +810,11 @@ public class GameLogic : MonoBehaviour {
 				Voices.PlayEvent(eVoices.Go, 0);
 			countdownlastnumber = Mathf.FloorToInt(countDown);
 			CountDownPanel.GetComponent<UnityEngine.Animator>().SetTrigger("fadeoutstart");
-			gameState = GameState.Racing;
-			GameStateChanged();
+			if(gameState != GameState.Racing)
+			{
+				gameState = GameState.Racing;
+				GameStateChanged();
+			}
 			CompassPanel.gameObject.SetActive(!(GameMode.Freeride == gameMode));
 			PositionsLabel.gameObject.SetActive(!(GameMode.Freeride == gameMode));
 			TopInfoLabel.transform.parent.gameObject.SetActive(!(GameMode.Freeride == gameMode));
@@ -1620,7 +1623,7 @@ public class GameLogic : MonoBehaviour {
 					cnt = Positions_temp.Count;
 						
 				}
-				Positions = Positions_temp;
+				Positions = new List<KeyValuePair<Driver, float>>(Positions_temp);
 
 			}
 			//update pos labels

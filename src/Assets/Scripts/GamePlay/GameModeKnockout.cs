@@ -58,6 +58,7 @@ public class GameModeKnockout : MonoBehaviour {
 				GameLogic.Instance.vehicles[i].KnockedOut = false;
 			}
 			RacePositions = 1;
+			win = false;
 			SetDriversTargetToFirstCheckpoint();
 			//Reset checkpoints
 			for (int i = 0; i < Checkpoints.Count; i++) {
@@ -106,7 +107,7 @@ public class GameModeKnockout : MonoBehaviour {
 			/* if the laggard is behind more than last ranking, then he needs to 
 			 * be eliminated
 			 */ 
-			if (behind == drivers.Count - 1)
+			if (drivers.Count > 1 && behind == drivers.Count - 1)
 			{ 
 				loser.Key.HandBrake(1.0f);
 				loser.Key.ForceStop();
@@ -131,7 +132,7 @@ public class GameModeKnockout : MonoBehaviour {
 				index = driver.LastCheckpointIndex == Checkpoints.Count - 1 ? 0 : index;
 				driver.prevTarget = driver.Target;
 				driver.Target = Checkpoints[index + 1 == Checkpoints.Count ? 0 : index + 1].transform;
-				driver.nextTarget = Checkpoints[index + 2 < Checkpoints.Count ? index + 2 : 1].transform;
+				driver.nextTarget = Checkpoints[(index + 2) % Checkpoints.Count].transform;
 				if (driver.getType() == DriverType.Computer) {
 					driver.need_path = true;
 				}
