@@ -67,6 +67,9 @@ public class DrivingTests
             Hold(KeyCode.UpArrow, key);
             Play.Steps("wait 1");
             Assert.True(Vector3.Cross(ahead, car.forward).y * way > 0.2f);
+            // the front wheel inside the turn steers the more, either way
+            WheelPhysics[] front = car.GetComponentsInChildren<WheelPhysics>().Where(w => w.SteerWheel).ToArray();
+            Assert.True(front.Single(w => w.Right == way > 0).steeringAngle * way > front.Single(w => w.Right != way > 0).steeringAngle * way);
         }
         Hold();
     }
@@ -156,6 +159,7 @@ public class DrivingTests
         {
             CapsuleCollider tree = tile.GetComponentsInChildren<CapsuleCollider>().Single();
             Assert.Equal("Tree_Slice_9", tree.transform.parent.name);
+            Assert.Equal("Bark (Instance)", tree.transform.parent.GetComponent<MeshRenderer>().sharedMaterial.name);
             Assert.Equal(tile.position + new Vector3(150f, 5f, 350f), tree.transform.position);
         }
     }

@@ -29,7 +29,7 @@ public static partial class Scenes
             mesh.vertices = new[] { new Vector3(-1f, 0f, 0f), new Vector3(1f, 0f, 0f), new Vector3(0f, 6f, 0f) };
             mesh.triangles = new[] { 0, 2, 1 };
             tree.GetComponent<MeshFilter>().sharedMesh = mesh;
-            tree.GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Nature/Tree Soft Occlusion Bark")) };
+            tree.GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Nature/Tree Soft Occlusion Bark")) { name = "Bark" } };
             return tree;
         });
     }

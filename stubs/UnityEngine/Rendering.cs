@@ -237,6 +237,7 @@ public sealed class Mesh : Object
     Vector2[] uvArray = new Vector2[0], uv2Array = new Vector2[0];
     Color[] colorArray = new Color[0];
     BoneWeight[] boneWeightArray = new BoneWeight[0];
+    Matrix4x4[] bindposeArray = new Matrix4x4[0];
     List<int[]> subMeshes = new List<int[]> { new int[0] };   // the triangles of each
     internal MeshFilter owner; // the filter that made this instance of a shared mesh
 
@@ -273,7 +274,7 @@ public sealed class Mesh : Object
     // The colors as bytes: the same channel as colors.
     public Color32[] colors32 { get => Array.ConvertAll(colorArray, c => (Color32)c); set => colors = Array.ConvertAll(value, c => (Color)c); }
     public BoneWeight[] boneWeights { get => (BoneWeight[])boneWeightArray.Clone(); set => boneWeightArray = Channel(value); }
-    public Matrix4x4[] bindposes => new Matrix4x4[0];
+    public Matrix4x4[] bindposes { get => (Matrix4x4[])bindposeArray.Clone(); set => bindposeArray = Channel(value); }
 
     public int subMeshCount
     {

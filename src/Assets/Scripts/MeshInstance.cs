@@ -18,6 +18,8 @@ public class MeshInstance : MonoBehaviour
             newMesh.subMeshCount = InstancedMesh.subMeshCount;
             newMesh.vertices = InstancedMesh.vertices;
             newMesh.uv = InstancedMesh.uv;
+            newMesh.normals = InstancedMesh.normals;
+            newMesh.tangents = InstancedMesh.tangents;
 
             for (int i = 0; i < InstancedMesh.subMeshCount; i++)
             {

@@ -306,6 +306,7 @@ public class CarCamera : MonoBehaviour
 				break;
 			}
 			RaycastHit[] hits = Physics.SphereCastAll(new Ray(this.lastPos, move.normalized), 1f, move.magnitude, this.raycastLayers);
+			System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 			if (hits.Length > 0 && hits[0].distance < Vector3.Distance(this.lastPos, this.camPos + move.normalized))
 			{
 				float dot = Vector3.Dot(move, hits[0].normal);

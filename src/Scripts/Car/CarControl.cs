@@ -256,9 +256,12 @@ public class CarControl : MonoBehaviour
             var altsys = ground ? waterSystems : particleSystems;
             if(previewMode)
             {
-                for (int i = 0; i < altsys.Count; i++)
+                for (int i = 0; i < sys.Count; i++)
                 {
                     sys[i].system.enableEmission = false;
+                }
+                for (int i = 0; i < altsys.Count; i++)
+                {
                     altsys[i].system.enableEmission = false;
                 }
                 return;
@@ -467,7 +470,7 @@ public class CarControl : MonoBehaviour
         }
         else
         {
-            powertrain.enabled = false;
+            powertrain.enabled = true;
             WheelPhysics[] wheelPhysics = transform.GetComponentsInChildren<WheelPhysics>();
             foreach (var wp in wheelPhysics)
             {
@@ -785,6 +788,25 @@ public class CarControl : MonoBehaviour
             groundType = null;
             groundSpeed = null;
             groundSlide = null;
+        }
+
+        for (int i = 0; i < crashSoundCount; i++)
+        {
+            if (CrashSound[i] != null)
+            {
+                CrashSound[i].stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+                CrashSound[i].release();
+                CrashSound[i] = null;
+            }
+        }
+        for (int i = 0; i < imactSoundCount; i++)
+        {
+            if (ImpactSound[i] != null)
+            {
+                ImpactSound[i].stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+                ImpactSound[i].release();
+                ImpactSound[i] = null;
+            }
         }
         impactv = transform.up;
     }
@@ -1295,7 +1317,7 @@ public class CarControl : MonoBehaviour
             WheelPhysics wheel = allWheels[i].Collider;
             if (wheel.SteerWheel)
             {
-                if (actualSteerAngle < 0 && (wheel.Right == false))
+                if ((actualSteerAngle < 0) != wheel.Right)
                 {
                     wheel.steeringAngle = st_left;
                 }
@@ -1734,6 +1756,7 @@ public class CarControl : MonoBehaviour
 
     private void OnCollisionEnter(Collision collInfo)
     {
+        if (CollisionEnter != null) CollisionEnter(collInfo);
         float strg = Mathf.Max(0, Vector3.Dot(collInfo.contacts[0].normal, collInfo.relativeVelocity)) / 10f;
 
         if (strg > 0)

@@ -95,7 +95,7 @@ public class TerrainManager : MonoBehaviour {
 
         Mesh mesh = new Mesh();
         mesh.vertices = mergedVertices;
-        fromMesh.bindposes.CopyTo(mesh.bindposes, 0);
+        mesh.bindposes = fromMesh.bindposes;
 
         if (mergedBoneWeights != null)
             mesh.boneWeights = mergedBoneWeights;
@@ -165,7 +165,7 @@ public class TerrainManager : MonoBehaviour {
 			for (int n = 0; n < width; ++n)
 			{
 				vertices[m * width + n] = Vector3.Scale(meshScale, new Vector3(m, heights[n * mul, m * mul], n));
-				normals[m * width + n] = terrain.GetInterpolatedNormal((float)m / length, (float)n / width);
+				normals[m * width + n] = terrain.GetInterpolatedNormal((float)m / (length - 1), (float)n / (width - 1));
 				uv0[m * width + n] = Vector2.Scale(new Vector2(m * mul, n * mul), uvScale);
 			}
 		}
@@ -294,7 +294,7 @@ public class TerrainManager : MonoBehaviour {
 
 
                     Material[] mats = terrainData.treePrototypes[index].prefab.renderer.sharedMaterials;
-                    renderer.materials = new Material[mats.Length];
+                    renderer.materials = mats;
 
                     for (int i = 0; i < mats.Length; i++)
                     {
@@ -407,7 +407,7 @@ public class TerrainManager : MonoBehaviour {
 								string s = ("_Splat") + i.ToString();
 								meshRenderer.material.SetTexture(s, t);
 								meshRenderer.material.SetTextureOffset(s,offset);
-								meshRenderer.material.SetTextureScale(s, new Vector2(referenceSize.x / scale.x,referenceSize.x / scale.y));
+								meshRenderer.material.SetTextureScale(s, new Vector2(referenceSize.x / scale.x,referenceSize.y / scale.y));
 							}
 							meshRenderer.material.SetTexture("_Control", GetTerrainAlphaTexture());
 							
@@ -480,7 +480,7 @@ public class TerrainManager : MonoBehaviour {
 								
 								if(exclude)
 								{
-									transform.parent = null;
+									exclude.parent = null;
 									DestroyImmediate(exclude.gameObject);
 								}
 							}
