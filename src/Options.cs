@@ -178,7 +178,7 @@ public class Options : MonoBehaviour
 	public void OnMetricSystem()
 	{
 		PlayerProfile.Instance.MetricSystem = MetricSystemSwitch.value == 1 ? false : true;
-		RMSliderButtonText.text = PlayerProfile.Instance.MetricSystem ? Locale.Get("mph") : Locale.Get("kmh");
+		RMSliderButtonText.text = PlayerProfile.Instance.MetricSystem ? Locale.Get("kmh") : Locale.Get("mph");
 		RMSliderButtonTextParent.color = onColor;
 
 		var metricBreakdown = new Dictionary<string, string>

@@ -375,11 +375,11 @@ public class QuickRace : MonoBehaviour
 		Debug.Log("drivers: " + GameSettings.Instance.NumberOfDrivers + " " + GameSettings.Instance.opponents.ToString());
 
 		OpponentText.text = OpponentStrings[n];
-		if (n > 0 && n < 6)
+		if (n > 0 && n <= GameSettings.Instance.MaxOpponents)
 		{
 			OpponentImages[0].SetActive(true);
 		}
-		else if (n >= 6)
+		else if (n > GameSettings.Instance.MaxOpponents)
 		{
 			OpponentImages[1].SetActive(true);
 		}

@@ -57,7 +57,7 @@ public class MenuTests
         ToMainMenu();
         Play.Steps("click MenuLogic.OnShowMenu OptionsMenu");
         Play.Steps("slide SFX 0.3 slide Music 0.2 slide MetricSystem 1 slide BrakeAssist 3 slide Quality 1 click Options.OnControl click Options.OnBack");
-        Assert.Contains("RMSliderButtonText value: KM/H", Play.Screen());
+        Assert.Contains("RMSliderButtonText value: MPH", Play.Screen());
         Assert.Contains("BASliderButtonText value: HIGH", Play.Screen());
         Assert.Equal(TerrainMeshResolution.Half, GameSettings.Instance.TerrainQuality);
 

@@ -26,10 +26,10 @@ public class ProfileTests
         Assert.Equal(QualityGame.QG_Low, loaded.Quality);
         Assert.Equal(TerrainMeshResolution.Half, GameSettings.Instance.TerrainQuality);
         Assert.Equal("secret 4x4", PlayerProfile.Decrypt(PlayerProfile.Encrypt("secret 4x4")));
-        Assert.Equal("22 MPH", loaded.GetSpeed(10f));
-        Assert.Equal("32ft", loaded.GetDistance(10f));
-        loaded.MetricSystem = false;
         Assert.Equal("36 km/h", loaded.GetSpeed(10f));
         Assert.Equal("10m", loaded.GetDistance(10f));
+        loaded.MetricSystem = false;
+        Assert.Equal("22 MPH", loaded.GetSpeed(10f));
+        Assert.Equal("32ft", loaded.GetDistance(10f));
     }
 }

@@ -20,7 +20,7 @@ public class SessionTests
         Assert.Equal("event:/Music/Race1", music.Path);
         Assert.Equal(0, PlayerProfile.Instance.LastTrackIndex);
         Assert.Equal(PlayerProfile.Instance.MusicVolume, music.Volume);
-        Assert.Matches("Speed value: [1-9][0-9]* MPH", Play.Screen());
+        Assert.Matches("Speed value: [1-9][0-9]* km/h", Play.Screen());
 
         Play.Steps("click GameLogic.OnPause");
         Assert.Equal(0f, Time.timeScale);

@@ -217,12 +217,12 @@ public class PlayerProfile {
 
 	public string GetSpeed(float speed)
 	{
-		return _metricSystem ? (int)(speed * 3.6f * 0.621371f) + " MPH" : (int)(speed * 3.6f) + " km/h";
+		return _metricSystem ? (int)(speed * 3.6f) + " km/h" : (int)(speed * 3.6f * 0.621371f) + " MPH";
 	}
 
 	public string GetDistance(float distance)
 	{
-		return _metricSystem ? ((int)(distance * 3.28084)) + "ft" : (int)distance + "m";
+		return _metricSystem ? (int)distance + "m" : ((int)(distance * 3.28084)) + "ft";
 	}
 
 

@@ -34,4 +34,11 @@ public class MenuSound : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        if (this.GUIEvent != null)
+        {
+            this.GUIEvent.release();
+        }
+    }
 }
