@@ -61,7 +61,7 @@ public class DriverAI : Driver
 
 	private bool avoid;
 
-	private float suck_time = 2f;
+	private float stuck_time = 2f;
 
 	private List<NavPoint> racePoints;
 
@@ -281,21 +281,21 @@ public class DriverAI : Driver
 		return false;
 	}
 	
-	private bool OpponentAction (ref float throotle, out float steer)
+	private bool OpponentAction (ref float throttle, out float steer)
 	{
 		bool avoid = false;
 		steer = 0f;
 		if (stuck_by != null)
 		{
-			throotle = stuck_dir;
+			throttle = stuck_dir;
 			steer = 0f;
 			if (stuck_by.fwd > 2f && stuck_by.fwd < 2f * radius)
 			{
-				stuck_dir = throotle = -Mathf.Sign(stuck_by.fwd) * 0.1f;
+				stuck_dir = throttle = -Mathf.Sign(stuck_by.fwd) * 0.1f;
 			}
 			else if (stuck_by.fwd > - radius && stuck_by.fwd < 0f)
 			{
-				stuck_dir = throotle = -Mathf.Sign(stuck_by.fwd);
+				stuck_dir = throttle = -Mathf.Sign(stuck_by.fwd);
 			}
 			else
 			{
@@ -312,8 +312,8 @@ public class DriverAI : Driver
 				{
 					if (opp_left[0].fwd > 0f && opp_left[0].fwd < radius && opp_right[0].fwd > 0f && opp_right[0].fwd < radius)
 					{
-						stuck_dir = throotle = -1f;
-						stuck = suck_time;
+						stuck_dir = throttle = -1f;
+						stuck = stuck_time;
 					}
 				}
 			}
@@ -335,7 +335,7 @@ public class DriverAI : Driver
 			{
 				if (opp_left[0].fwd > 2f && opp_left[0].fwd < 2f * radius)
 				{
-					stuck_dir = throotle = -Mathf.Sign(opp_left[0].fwd);
+					stuck_dir = throttle = -Mathf.Sign(opp_left[0].fwd);
 					stuck_by = opp_left[0];
 				}
 				else if (opp_left[0].fwd > -radius && opp_left[0].fwd < 0f)
@@ -343,15 +343,15 @@ public class DriverAI : Driver
 					float rs = Vector3.Dot(rigidbody.velocity,transform.forward);
 					if (rs > 1f)
 					{
-						stuck_dir = throotle = -1f;
+						stuck_dir = throttle = -1f;
 					}
 					else if (rs < -1f)
 					{
-						stuck_dir = throotle = 1f;
+						stuck_dir = throttle = 1f;
 					}
 					else
 					{
-						stuck_dir = throotle = 0f;
+						stuck_dir = throttle = 0f;
 					}
 					stuck_by = opp_left[0];
 				}
@@ -362,7 +362,7 @@ public class DriverAI : Driver
 				{
 					if (rigidbody.velocity.magnitude < 1f && fa < 0.5f)
 					{
-						stuck_dir = throotle = -Mathf.Sign(opp_left[0].fwd);
+						stuck_dir = throttle = -Mathf.Sign(opp_left[0].fwd);
 					}
 				}
 			}
@@ -384,7 +384,7 @@ public class DriverAI : Driver
 			{
 				if (opp_right[0].fwd > 2f && opp_right[0].fwd < 2f * radius)
 				{
-					stuck_dir = throotle = -Mathf.Sign(opp_right[0].fwd);
+					stuck_dir = throttle = -Mathf.Sign(opp_right[0].fwd);
 					stuck_by = opp_right[0];
 				}
 				else if (opp_right[0].fwd > -radius && opp_right[0].fwd < 0f)
@@ -392,15 +392,15 @@ public class DriverAI : Driver
 					float rs = Vector3.Dot(rigidbody.velocity,transform.forward);
 					if (rs > 1f)
 					{
-						stuck_dir = throotle = -1f;
+						stuck_dir = throttle = -1f;
 					}
 					else if (rs < -1f)
 					{
-						stuck_dir = throotle = 1f;
+						stuck_dir = throttle = 1f;
 					}
 					else
 					{
-						stuck_dir = throotle = 0f;
+						stuck_dir = throttle = 0f;
 					}
 					stuck_by = opp_right[0];
 				}
@@ -411,7 +411,7 @@ public class DriverAI : Driver
 				{
 					if (rigidbody.velocity.magnitude < 1f && fa < 0.5f)
 					{
-						stuck_dir = throotle = -Mathf.Sign(opp_right[0].fwd);
+						stuck_dir = throttle = -Mathf.Sign(opp_right[0].fwd);
 					}
 				}
 			}
@@ -889,7 +889,7 @@ public class DriverAI : Driver
 		return false;
 	}
 
-	private bool CheckHeith ()
+	private bool CheckHeight ()
 	{
 		Vector3 dif = navpoints[way_point_idx].position - transform.position;
 		dif = dif.normalized;

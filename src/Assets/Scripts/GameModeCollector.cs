@@ -95,13 +95,13 @@ public class GameModeCollector : MonoBehaviour
         }
     }
 
-    public Transform FindNearestExept(Vector3 position, Transform exeption)
+    public Transform FindNearestExept(Vector3 position, Transform excluded)
     {
         float closest = System.Single.MaxValue;
         Transform closestObject = collectibles[0].transform;
         for (int i = 0; i < collectibles.Count; i++)
         {
-            if (collectibles[i].transform == exeption)
+            if (collectibles[i].transform == excluded)
             {
                 continue;
             }
@@ -281,17 +281,17 @@ public class GameModeCollector : MonoBehaviour
                 break; // no free checkpoint away from the cars: take this one
             }
 
-            bool check = false;
+            bool occupied = false;
             for (int i = 0; i < collectibles.Count; i++)
             {
                 if ((tr.position.x == collectibles[i].transform.position.x) && (tr.position.z == collectibles[i].transform.position.z))
                 {
-                    check = true;
+                    occupied = true;
                     break;
                 }
             }
 
-            if (check)
+            if (occupied)
             {
                 Debug.Log("Tried to spawn in another collectible!");
                 continue;
@@ -319,13 +319,13 @@ public class GameModeCollector : MonoBehaviour
     private int getLeadingCarIndex()
     {
         int index = 0;
-        int min = -1;
+        int highestScoreYet = -1;
         for (int i = 0; i < GameLogic.Instance.vehicles.Count; i++)
         {
-            if (GameLogic.Instance.vehicles[i].Score > min)
+            if (GameLogic.Instance.vehicles[i].Score > highestScoreYet)
             {
                 index = i;
-                min = GameLogic.Instance.vehicles[i].Score;
+                highestScoreYet = GameLogic.Instance.vehicles[i].Score;
             }
         }
         return index;

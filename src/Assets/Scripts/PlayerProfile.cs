@@ -246,7 +246,7 @@ public class PlayerProfile {
         CareerStageUnlocked = Convert.ToInt32(PlayerPrefs.GetString("CareerStageUnlocked", "0"));
 		MetricSystem = PlayerPrefs.GetInt("MetricSystem", 1) > 0;
         Locale = PlayerPrefs.GetString("Locale", "undefined");
-        InputType = (InputType)PlayerPrefs.GetInt("InputType", 1);
+        InputType = (InputType)PlayerPrefs.GetInt("InputType", (int)InputType.TouchAutoGas);
         BrakeOnSteer = PlayerPrefs.GetFloat("BrakeOnSteer", 1.32f);
         PlayerVehicleIndex = PlayerPrefs.GetInt("PlayerVehicleIndex", 0);
         RandomMusic = PlayerPrefs.GetInt("RandomMusic", 0) > 0;
@@ -255,7 +255,7 @@ public class PlayerProfile {
         VoiceVolume = PlayerPrefs.GetFloat("VoiceVolume", (0.8f));
         TiltSensitivity = PlayerPrefs.GetFloat("TiltSensitivity", 1.0f);
         ScreenTilt = PlayerPrefs.GetInt("ScreenTilt", 0) > 0;
-        Quality = (QualityGame) PlayerPrefs.GetInt("Quality", 4);
+        Quality = (QualityGame) PlayerPrefs.GetInt("Quality", (int)QualityGame.QG_Ultra);
         ShowAds = PlayerPrefs.GetInt("ShowADS", 1);
 
         _unlockedContent = new List<string>(PlayerPrefs.GetString("unlockedContent", "Vehicles/Beetle 1,Vehicles/Beetle/chassis_01,Vehicles/Beetle/paint_thumb01,GreenFields").Split(','));

@@ -177,7 +177,7 @@ public class CarCamera : MonoBehaviour
 		}
 		if ((PlayerProfile.Instance.InputType == InputType.GyroAutoGas || PlayerProfile.Instance.InputType == InputType.GyroTouchGas) && PlayerProfile.Instance.ScreenTilt)
 		{
-			float tiltAngle = 57.29578f * Mathf.Atan2(Input.acceleration.x, Input.acceleration.y);
+			float tiltAngle = Mathf.Rad2Deg * Mathf.Atan2(Input.acceleration.x, Input.acceleration.y);
 			if (tiltAngle > 0f)
 			{
 				tiltAngle -= 180f;

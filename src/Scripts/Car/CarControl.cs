@@ -55,9 +55,9 @@ public class CarControl : MonoBehaviour
     private FMOD.Studio.ParameterInstance[] crashCarType = new FMOD.Studio.ParameterInstance[crashSoundCount];
     private int currentCrashSound = 0;
 
-    private static int imactSoundCount = 1;
-    private FMOD.Studio.EventInstance[] ImpactSound = new FMOD.Studio.EventInstance[imactSoundCount];
-    private FMOD.Studio.ParameterInstance[] impact = new FMOD.Studio.ParameterInstance[imactSoundCount];
+    private static int impactSoundCount = 1;
+    private FMOD.Studio.EventInstance[] ImpactSound = new FMOD.Studio.EventInstance[impactSoundCount];
+    private FMOD.Studio.ParameterInstance[] impact = new FMOD.Studio.ParameterInstance[impactSoundCount];
     private int currentImpactSound = 0;
     private Vector3 impactv;
     private float impact_y;
@@ -229,10 +229,10 @@ public class CarControl : MonoBehaviour
         #region PARTICLE
         float angvel_smooth = 0f;
         float angvel_goal = 0f;
-        private float angvel_smoot_speed = 1f;
+        private float angvel_smooth_speed = 1f;
         float longslip_smooth = 0f;
         float longslip_goal = 0f;
-        private float longslip_smoot_speed = 1f;
+        private float longslip_smooth_speed = 1f;
         #endregion
         public Wheel()
         {
@@ -274,13 +274,13 @@ public class CarControl : MonoBehaviour
             longslip_goal = Collider.longslip;
 
             float longslip_d = longslip_goal - longslip_smooth;
-            if (Mathf.Abs(longslip_d) < longslip_smoot_speed * Time.deltaTime)
+            if (Mathf.Abs(longslip_d) < longslip_smooth_speed * Time.deltaTime)
             {
                 longslip_smooth = longslip_goal;
             }
             else
             {
-                longslip_smooth += longslip_d * longslip_smoot_speed * Time.deltaTime;
+                longslip_smooth += longslip_d * longslip_smooth_speed * Time.deltaTime;
             }
 
             var body = Collider.body.transform;
@@ -745,7 +745,7 @@ public class CarControl : MonoBehaviour
         {
             if (ImpactSound[0] == null)
             {
-                for (int i = 0; i < imactSoundCount; i++)
+                for (int i = 0; i < impactSoundCount; i++)
                 {
                     ImpactSound[i] = SoundManager.Instance.GetEvent("event:/CarSounds/Impacts");
                 }
@@ -753,7 +753,7 @@ public class CarControl : MonoBehaviour
         }
         if (ImpactSound[0] != null)
         {
-            for (int i = 0; i < imactSoundCount; i++)
+            for (int i = 0; i < impactSoundCount; i++)
             {
                 ImpactSound[i].start();
                 ImpactSound[i].getParameter("Impact", out this.impact[i]);
@@ -799,7 +799,7 @@ public class CarControl : MonoBehaviour
                 CrashSound[i] = null;
             }
         }
-        for (int i = 0; i < imactSoundCount; i++)
+        for (int i = 0; i < impactSoundCount; i++)
         {
             if (ImpactSound[i] != null)
             {
@@ -907,7 +907,7 @@ public class CarControl : MonoBehaviour
                 ImpactSound[currentImpactSound].setVolume(volume);
 
                 currentImpactSound++;
-                currentImpactSound %= imactSoundCount;
+                currentImpactSound %= impactSoundCount;
             }
         }
     }
@@ -933,11 +933,11 @@ public class CarControl : MonoBehaviour
 
         if (!force_stop)
         {
-            DriveControll();
+            DriveControl();
         }
         else
         {
-            StopingCar();
+            StoppingCar();
         }
         UpdateSounds();
 
@@ -947,7 +947,7 @@ public class CarControl : MonoBehaviour
         }
     }
 
-    void StopingCar()
+    void StoppingCar()
     {
         if (powertrain.gear != 0)
         {
@@ -964,7 +964,7 @@ public class CarControl : MonoBehaviour
         }
     }
 
-    void DriveControll()
+    void DriveControl()
     {
         if (ActualThrottle > 0f)
         {
@@ -1082,9 +1082,9 @@ public class CarControl : MonoBehaviour
         rigidbody.AddForce(rigidbody.velocity * (-rigidbody.mass) / Time.fixedDeltaTime);
         Vector3 unit_axis = rigidbody.angularVelocity.normalized;
         Vector3 local_axis = transform.worldToLocalMatrix.MultiplyVector(unit_axis);
-        float abc = Vector3.Dot(new Vector3(local_axis.x * rigidbody.inertiaTensor.x, local_axis.y * rigidbody.inertiaTensor.y,
+        float axisInertia = Vector3.Dot(new Vector3(local_axis.x * rigidbody.inertiaTensor.x, local_axis.y * rigidbody.inertiaTensor.y,
                 local_axis.z * rigidbody.inertiaTensor.z), local_axis);
-        rigidbody.AddTorque(rigidbody.angularVelocity * (-abc) / Time.fixedDeltaTime);
+        rigidbody.AddTorque(rigidbody.angularVelocity * (-axisInertia) / Time.fixedDeltaTime);
     }
 
     #region FAKE_STOP
@@ -1298,8 +1298,8 @@ public class CarControl : MonoBehaviour
         Vector3 relativeForce = -new Vector3(relativeVelocity.x * Mathf.Abs(relativeVelocity.x),
                                              relativeVelocity.y * Mathf.Abs(relativeVelocity.y),
                                              relativeVelocity.z * Mathf.Abs(relativeVelocity.z));
-        Vector3 xx = Vector3.Scale(dragMultiplier, relativeForce);
-        rigidbody.AddForce(transform.TransformDirection(xx) * rigidbody.mass * Time.deltaTime);
+        Vector3 dragForce = Vector3.Scale(dragMultiplier, relativeForce);
+        rigidbody.AddForce(transform.TransformDirection(dragForce) * rigidbody.mass * Time.deltaTime);
     }
 
     void UpdateSteering(Vector3 relativeVelocity)
@@ -1309,8 +1309,8 @@ public class CarControl : MonoBehaviour
 
         float v = relativeVelocity.magnitude;
         actualSteerAngle = ActualSteerRatio * MaximumSteerAngle * (1f - steer_slip);
-        float st_left = actualSteerAngle;
-        float st_right = actualSteerAngle * 0.7f;
+        float st_inner = actualSteerAngle;
+        float st_outer = actualSteerAngle * 0.7f;
 
         for (int i = 0; i < allWheels.Length; ++i)
         {
@@ -1319,11 +1319,11 @@ public class CarControl : MonoBehaviour
             {
                 if ((actualSteerAngle < 0) != wheel.Right)
                 {
-                    wheel.steeringAngle = st_left;
+                    wheel.steeringAngle = st_inner;
                 }
                 else
                 {
-                    wheel.steeringAngle = st_right;
+                    wheel.steeringAngle = st_outer;
                 }
             }
         }
@@ -1541,24 +1541,24 @@ public class CarControl : MonoBehaviour
 
     void initTuning()
     {
-        Vector3 lp = Vector3.zero, rp = Vector3.zero;
+        Vector3 frontPos = Vector3.zero, rearPos = Vector3.zero;
         foreach (Wheel wh in allWheels)
         {
             if (wh.Collider.SteerWheel)
             {
-                lp = wh.WheelGraphic.position;
+                frontPos = wh.WheelGraphic.position;
                 ctFrontGrip = wh.Collider.grip;
                 ctDampf = wh.Collider.damping;
             }
             else
             {
-                rp = wh.WheelGraphic.position;
+                rearPos = wh.WheelGraphic.position;
                 ctRearGrip = wh.Collider.grip;
                 ctDampr = wh.Collider.damping;
             }
         }
 
-        ctZero = transform.InverseTransformPoint(lp + ((rp - lp) / 2f));
+        ctZero = transform.InverseTransformPoint(frontPos + ((rearPos - frontPos) / 2f));
 
         Vector3 carcm = transform.InverseTransformPoint(centerOfMass.position);
         ctCM = carcm - ctZero;
@@ -1707,13 +1707,13 @@ public class CarControl : MonoBehaviour
     {
         get
         {
-            float avg = 0f;
+            float sum = 0f;
             foreach (Wheel wheel in allWheels)
             {
-                avg += wheel.Collider.water;
+                sum += wheel.Collider.water;
             }
 
-            return avg;
+            return sum;
         }
     }
 
@@ -1721,16 +1721,16 @@ public class CarControl : MonoBehaviour
     {
         get
         {
-            float avg = 0f;
+            float maxDelta = 0f;
             foreach (Wheel wheel in allWheels)
             {
-                if (avg < Mathf.Abs(wheel.Collider.deltacompression))
+                if (maxDelta < Mathf.Abs(wheel.Collider.deltacompression))
                 {
-                    avg = Mathf.Abs(wheel.Collider.deltacompression);
+                    maxDelta = Mathf.Abs(wheel.Collider.deltacompression);
                 }
             }
 
-            return avg;
+            return maxDelta;
         }
     }
 
@@ -1795,10 +1795,10 @@ public class CarControl : MonoBehaviour
         {
             lastCollisionHelp = Time.time;
 
-            float senterX = Mathf.Clamp(transform.InverseTransformPoint(hitPoint).x, -1f, 1f);
-            float sign = Mathf.Sign(senterX);
-            float vec = Mathf.Abs(senterX);
-            sign = -sign * (1f - vec);
+            float hitX = Mathf.Clamp(transform.InverseTransformPoint(hitPoint).x, -1f, 1f);
+            float sign = Mathf.Sign(hitX);
+            float absHitX = Mathf.Abs(hitX);
+            sign = -sign * (1f - absHitX);
             rigidbody.AddForce(transform.right * rigidbody.mass * 8f * sign, ForceMode.Impulse);
         }
     }

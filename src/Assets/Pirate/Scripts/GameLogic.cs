@@ -102,7 +102,7 @@ public class GameLogic : MonoBehaviour {
 	public UnityEngine.UI.Button ResultsCareerRewardDoubler;
 	public UnityEngine.UI.Button ResultsRestartButton;
 	private Animator ResultsCareerRewardTextAnimator;
-	private int CareerRewad = 0;
+	private int CareerReward = 0;
 	
 	private List<KeyValuePair<string, string>> rewards = new List<KeyValuePair<string, string>>();
 	
@@ -231,7 +231,7 @@ public class GameLogic : MonoBehaviour {
 		countdownlastnumber = 4;
 		Resources.UnloadUnusedAssets();
 		if(GameSettings.Instance.GameType == GameType.Career)
-			CreateCarrierGameMode();
+			CreateCareerGameMode();
 		else
 			CreateGameMode();
 
@@ -266,9 +266,9 @@ public class GameLogic : MonoBehaviour {
 		videoLoaded = false;
 		
 		AdvertManager.Instance.LoadRewardVideo(
-			delegate(bool succes)
+			delegate(bool success)
 			{
-				if(succes)
+				if(success)
 				{
 					videoLoaded = true;
 				}
@@ -418,18 +418,18 @@ public class GameLogic : MonoBehaviour {
 			
 			posOrder.Sort (delegate(KeyValuePair<Driver, int> firstPair, KeyValuePair<Driver, int> nextPair) {return nextPair.Value.CompareTo (firstPair.Value);});
 			
-			int num = 0;
+			int score = 0;
 			List<KeyValuePair<Driver, int>> NewOrder = new List<KeyValuePair<Driver, int>>();
 			List<KeyValuePair<Driver, int>> temp = new List<KeyValuePair<Driver, int>>();
 			int cnt =0;
 			while(cnt < posOrder.Count)
 			{
-				num = posOrder[cnt].Key.Score;
+				score = posOrder[cnt].Key.Score;
 				temp.Clear();
 				
 				for(int i = cnt; i < posOrder.Count; i++)
 				{
-					if(posOrder[i].Key.Score == num)
+					if(posOrder[i].Key.Score == score)
 					{
 						
 						temp.Add(posOrder[i]);
@@ -455,14 +455,14 @@ public class GameLogic : MonoBehaviour {
 			
 			for (int i = 0; i < posOrder.Count; i++)
 			{
-				num = posOrder[i].Key.Score;
-				resultsPositionLabels[i].SetValues(posOrder[i].Key.identifier, num.ToString(), posOrder[i].Key.carName, (i + 1) + ".",3 - i < 0 ? 0 : 3 - i, posOrder[i].Key.Equals(playerVehicle), GameSettings.Instance.GameType == GameType.Career);
+				score = posOrder[i].Key.Score;
+				resultsPositionLabels[i].SetValues(posOrder[i].Key.identifier, score.ToString(), posOrder[i].Key.carName, (i + 1) + ".",3 - i < 0 ? 0 : 3 - i, posOrder[i].Key.Equals(playerVehicle), GameSettings.Instance.GameType == GameType.Career);
 				if(posOrder[i].Key.Equals(playerVehicle))
 				{
 					if(GameSettings.Instance.NumberOfDrivers > 1)
 					{
-						if(gameMode == GameMode.Jam) PlayerProfile.Instance.GatesCollected += num;
-						else PlayerProfile.Instance.PinsCollected += num;
+						if(gameMode == GameMode.Jam) PlayerProfile.Instance.GatesCollected += score;
+						else PlayerProfile.Instance.PinsCollected += score;
 					}
 						
 					position = i + 1;		
@@ -560,23 +560,23 @@ public class GameLogic : MonoBehaviour {
 		{
 			switch (position) {
 			case 1:
-				CareerRewad = CurrentCareerEvent.Rewards.first;
+				CareerReward = CurrentCareerEvent.Rewards.first;
 				break;
 			case 2:
-				CareerRewad = CurrentCareerEvent.Rewards.second;
+				CareerReward = CurrentCareerEvent.Rewards.second;
 				break;
 			case 3:
-				CareerRewad = CurrentCareerEvent.Rewards.third;
+				CareerReward = CurrentCareerEvent.Rewards.third;
 				break;
 			default:
-				CareerRewad = 0;
+				CareerReward = 0;
 				break;
 				}
 			
-			PlayerProfile.Instance.Coins += CareerRewad;
+			PlayerProfile.Instance.Coins += CareerReward;
 			
-			ResultsCareerRewardText.text = "$" + CareerRewad;
-			if(CareerRewad > 0 && videoLoaded)
+			ResultsCareerRewardText.text = "$" + CareerReward;
+			if(CareerReward > 0 && videoLoaded)
 		    	ResultsCareerRewardDoubler.gameObject.SetActive(true);
 			else
 		    	ResultsCareerRewardDoubler.gameObject.SetActive(false);
@@ -671,7 +671,7 @@ public class GameLogic : MonoBehaviour {
 	void Update () {
 		switch(gameState) {
 		case GameState.Starting:
-			CareerRewad = 0;
+			CareerReward = 0;
 			if (DistanceLabel.enabled) DistanceLabel.enabled = false;
 			RefreshCountDown();
 			UpdatePositionsLabel();
@@ -912,16 +912,16 @@ public class GameLogic : MonoBehaviour {
 	
 	private void SetupSpawnPoints() {
 		GameMode gm = GameSettings.Instance.GameMode;
-		Transform ggg = referenceTerrain.transform.FindChild (gm == GameMode.Knockout ? 
+		Transform modeRoot = referenceTerrain.transform.FindChild (gm == GameMode.Knockout ? 
 			GameMode.Race.ToString () : 
 			gm.ToString ());
-		if(ggg == null) ggg = referenceTerrain.transform.FindChild ("Jam");
+		if(modeRoot == null) modeRoot = referenceTerrain.transform.FindChild ("Jam");
 		
 		Transform g;
 		if (gm == GameMode.Race || gm == GameMode.Knockout ||gm == GameMode.ABRace) {
-			g = ggg.FindChild (currentRaceTrack.ToString () + "/SpawnPoints");
+			g = modeRoot.FindChild (currentRaceTrack.ToString () + "/SpawnPoints");
 		} else {
-			g = ggg.FindChild ("SpawnPoints");
+			g = modeRoot.FindChild ("SpawnPoints");
 		}
 		
 		var rnd = UnityEngine.Random.Range(0,g.childCount);
@@ -929,7 +929,7 @@ public class GameLogic : MonoBehaviour {
 
 		
 		for (int i = 0; i < ch.childCount; i++) {
-			spawnPoints.Add ((ch as Transform).transform.GetChild (i));
+			spawnPoints.Add (ch.transform.GetChild (i));
 		}
 	}
 	
@@ -951,9 +951,9 @@ public class GameLogic : MonoBehaviour {
 		for(int i = 0; i < drivers.Count; i++)
 		{
 			int n = UnityEngine.Random.Range(0, drivers.Count);
-			DriverInfo bMap = drivers[i];
+			DriverInfo bDriver = drivers[i];
 			drivers[i] = drivers[n];
-			drivers[n] = bMap;
+			drivers[n] = bDriver;
 		}
 		
 		VehicleInfo playerVehicleInfo = GameSettings.Instance.PlayerVehicle;
@@ -1083,9 +1083,9 @@ public class GameLogic : MonoBehaviour {
 		vehicles.Add ( playerVehicle );
 		playerVehicle.GetComponent<Driver> ().SetBoS (PlayerProfile.Instance.BrakeOnSteer * 0.66f);
 		
-		var ccc = playerVehicle.transform.FindChild ("CarCamera");
-		ccc.gameObject.SetActive (true);
-		carCamera = ccc.GetComponent<CarCamera> ();
+		var carCameraTransform = playerVehicle.transform.FindChild ("CarCamera");
+		carCameraTransform.gameObject.SetActive (true);
+		carCamera = carCameraTransform.GetComponent<CarCamera> ();
 		carCamera.Type = PlayerProfile.Instance.LastCamera;
 		
 		WorldArrow = playerVehicle.transform.FindChild ("Arrow").gameObject;
@@ -1135,12 +1135,12 @@ public class GameLogic : MonoBehaviour {
 			vehicles[i].transform.position = new Vector3(spawnX, spawnY, spawnZ);
 			vehicles[i].transform.rotation = Quaternion.Euler(spawnPoints[i].rotation.eulerAngles);
 			
-			((CarControl)vehicles[i].GetComponent<CarControl>()).reset();
+			vehicles[i].GetComponent<CarControl>().reset();
 			vehicles[i].lastGate = null;
 		}
 	}
 	
-	private void CreateCarrierGameMode() {
+	private void CreateCareerGameMode() {
 		CareerSettings career = CareerSettings.Instance;
 		CurrentCareerEvent = CareerSettings.Instance.Career [GameSettings.Instance.currentCareerEvent];
 		
@@ -1265,9 +1265,9 @@ public class GameLogic : MonoBehaviour {
 		yield return new WaitForEndOfFrame();
 		if (success)
 		{
-			PlayerProfile.Instance.Coins += CareerRewad;
+			PlayerProfile.Instance.Coins += CareerReward;
 			PlayerProfile.Instance.Save();
-			ResultsCareerRewardText.text = "$" + (2 * CareerRewad);
+			ResultsCareerRewardText.text = "$" + (2 * CareerReward);
 			ResultsCareerRewardTextAnimator.Play("Change", -1 ,0f);
 			UpdateEntryFee ();
 		}
@@ -1386,13 +1386,13 @@ public class GameLogic : MonoBehaviour {
 		var gamemode = gameObject.AddComponent<GameModeKnockout>();
 
 		Vector3 offSet = terrainManager.GetPlayerArea().transform.position-referenceTerrain.transform.position;
-		Transform ggg = referenceTerrain.transform.FindChild(global::GameMode.Race.ToString());
-		Transform g = ggg.FindChild(currentRaceTrack.ToString()).FindChild("Checkpoints");
+		Transform modeRoot = referenceTerrain.transform.FindChild(global::GameMode.Race.ToString());
+		Transform g = modeRoot.FindChild(currentRaceTrack.ToString()).FindChild("Checkpoints");
 		gamemode.Checkpoints = new List<CheckPoint>(g.childCount);
 		trackLength = 0f;
 		
-		GetSpline(ggg.FindChild(currentRaceTrack.ToString()));
-		var t = (Instantiate(ggg.FindChild(currentRaceTrack.ToString()).FindChild("Objects")) as Transform);
+		GetSpline(modeRoot.FindChild(currentRaceTrack.ToString()));
+		var t = (Instantiate(modeRoot.FindChild(currentRaceTrack.ToString()).FindChild("Objects")) as Transform);
 		t.position += new Vector3(offSet.x, 0f, offSet.z);
 		
 		for (int i = 0; i < g.childCount; i++) {
@@ -1493,11 +1493,11 @@ public class GameLogic : MonoBehaviour {
 		var gamemode = gameObject.AddComponent<GameModeABRace>();
 			
 		Vector3 offSet = terrainManager.GetPlayerArea().transform.position-referenceTerrain.transform.position;
-		Transform ggg = referenceTerrain.transform.FindChild(GameSettings.Instance.GameMode.ToString());
-		Transform g = ggg.FindChild(currentRaceTrack.ToString()).FindChild("Checkpoints");
+		Transform modeRoot = referenceTerrain.transform.FindChild(GameSettings.Instance.GameMode.ToString());
+		Transform g = modeRoot.FindChild(currentRaceTrack.ToString()).FindChild("Checkpoints");
 		
-		GetSpline(ggg.FindChild(currentRaceTrack.ToString()));
-		var t = (Instantiate(ggg.FindChild(currentRaceTrack.ToString()).FindChild("Objects")) as Transform);
+		GetSpline(modeRoot.FindChild(currentRaceTrack.ToString()));
+		var t = (Instantiate(modeRoot.FindChild(currentRaceTrack.ToString()).FindChild("Objects")) as Transform);
 		t.position += new Vector3(offSet.x, 0f, offSet.z);
 		
 		gamemode.Checkpoints = new List<CheckPoint>(g.childCount);
@@ -1553,11 +1553,11 @@ public class GameLogic : MonoBehaviour {
 		var gamemode = gameObject.AddComponent<GameModeCircuitRace> ();
 			
 		Vector3 offSet = terrainManager.GetPlayerArea ().transform.position - referenceTerrain.transform.position;
-		Transform ggg = referenceTerrain.transform.FindChild (GameSettings.Instance.GameMode.ToString ());
-		Transform g = ggg.FindChild (currentRaceTrack.ToString () ).FindChild ("Checkpoints");
+		Transform modeRoot = referenceTerrain.transform.FindChild (GameSettings.Instance.GameMode.ToString ());
+		Transform g = modeRoot.FindChild (currentRaceTrack.ToString () ).FindChild ("Checkpoints");
 		
-		GetSpline (ggg.FindChild (currentRaceTrack.ToString () ));
-		var t = (Instantiate (ggg.FindChild (currentRaceTrack.ToString () ).FindChild ("Objects")) as Transform);
+		GetSpline (modeRoot.FindChild (currentRaceTrack.ToString () ));
+		var t = (Instantiate (modeRoot.FindChild (currentRaceTrack.ToString () ).FindChild ("Objects")) as Transform);
 		t.position += new Vector3 (offSet.x, 0f, offSet.z);
 
 		gamemode.Checkpoints = new List<CheckPoint> (g.childCount);
@@ -1590,18 +1590,18 @@ public class GameLogic : MonoBehaviour {
 			else
 			{	//sort by score but keep the order in which the players gathered the coins/gates
                 Positions.Sort(delegate(KeyValuePair<Driver, float> firstPair, KeyValuePair<Driver, float> nextPair) { return nextPair.Value.CompareTo(firstPair.Value); });
-				int num = 0;
+				int score = 0;
 				Positions_temp.Clear();
 				Positions_sublist.Clear();
 				int cnt =0;
 				while(cnt < Positions.Count)
 				{
-					num = Positions[cnt].Key.Score;
+					score = Positions[cnt].Key.Score;
 					Positions_sublist.Clear();
 					
 					for(int i = cnt; i < Positions.Count; i++)
 					{
-						if(Positions[i].Key.Score == num)
+						if(Positions[i].Key.Score == score)
 						{
 							
 							Positions_sublist.Add(Positions[i]);

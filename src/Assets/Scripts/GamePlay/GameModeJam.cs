@@ -68,15 +68,15 @@ public class GameModeJam : MonoBehaviour {
 
 		bool end = false;
 
-		for (int num = 0; num < GameLogic.Instance.vehicles.Count; num++) {
-			if ((GameLogic.Instance.vehicles[num].Score / gateScore >= gateAmmount)) {
+		for (int i = 0; i < GameLogic.Instance.vehicles.Count; i++) {
+			if ((GameLogic.Instance.vehicles[i].Score / gateScore >= gateAmmount)) {
 				GameLogic.Instance.GameOver();
 				GameLogic.Instance.GUISounds.PlayEvent(65);
 				GameLogic.Instance.Voices.PlayEvent(eVoices.Game_Over, 0.1f);
 				end = true;
 			}
-			if (GameLogic.Instance.vehicles[num].getType() == DriverType.Computer) {
-				((DriverAI)GameLogic.Instance.vehicles[num]).SetNavigatorDelay(0.5f);
+			if (GameLogic.Instance.vehicles[i].getType() == DriverType.Computer) {
+				((DriverAI)GameLogic.Instance.vehicles[i]).SetNavigatorDelay(0.5f);
 			}
 		}
 
@@ -86,8 +86,8 @@ public class GameModeJam : MonoBehaviour {
 			gate.collider.enabled = true;
 
 			if (GameLogic.Instance.PlayerVehicle == driver) {
-				int num = UnityEngine.Random.Range(0, 6);
-				switch (num) {
+				int r = UnityEngine.Random.Range(0, 6);
+				switch (r) {
 					case 5: GameLogic.Instance.Voices.PlayEvent(eVoices.Proceed_To_Another_Gate, 0.1f); break;
 					case 4: GameLogic.Instance.Voices.PlayEvent(eVoices.Waoh, 0.1f); break;
 					case 3: GameLogic.Instance.Voices.PlayEvent(eVoices.Awesome, 0.1f); break;

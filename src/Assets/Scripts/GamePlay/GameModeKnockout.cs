@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class GameModeKnockout : MonoBehaviour {
 	
-		private bool win = false;
+		private bool gameover = false;
 		// Game state variables
 		public List<CheckPoint> Checkpoints = new List<CheckPoint>();
 		private List<KeyValuePair<Driver, float>> kvp = new List<KeyValuePair<Driver, float>>();
@@ -58,7 +58,7 @@ public class GameModeKnockout : MonoBehaviour {
 				GameLogic.Instance.vehicles[i].KnockedOut = false;
 			}
 			RacePositions = 1;
-			win = false;
+			gameover = false;
 			SetDriversTargetToFirstCheckpoint();
 			//Reset checkpoints
 			for (int i = 0; i < Checkpoints.Count; i++) {
@@ -114,7 +114,7 @@ public class GameModeKnockout : MonoBehaviour {
 				loser.Key.KnockedOut = true;
 				if (loser.Key.getType() == DriverType.Human) {
 					GameLogic.Instance.GameOver();
-					win = true;
+					gameover = true;
 					GameLogic.Instance.Voices.PlayEvent(eVoices.Game_Over, 0.0f);
 				} else {
 					// Move it far away to stop physics from messing
@@ -152,15 +152,15 @@ public class GameModeKnockout : MonoBehaviour {
 					}
 					if (driver == GameLogic.Instance.PlayerVehicle && driver.currentLap > GameSettings.Instance.laps) {
 						GameLogic.Instance.GameOver();
-						if(!win){
+						if(!gameover){
 							GameLogic.Instance.GUISounds.PlayEvent(65);
 							GameLogic.Instance.Voices.PlayEvent(eVoices.Game_Over, 0.0f);
 						}
-						win = true;
+						gameover = true;
 					} else if (driver.currentLap > GameSettings.Instance.laps){
 						driver.isRacing = false;
 					}
-					if (driver == GameLogic.Instance.PlayerVehicle && !win) {
+					if (driver == GameLogic.Instance.PlayerVehicle && !gameover) {
 						if (driver.currentLap + 1 > GameSettings.Instance.laps) {
 							GameLogic.Instance.Voices.PlayEvent(eVoices.Final_Lap, 0.1f);
 							this.StartCoroutine(GameLogic.Instance.IngameTextShow("FINAL LAP"));

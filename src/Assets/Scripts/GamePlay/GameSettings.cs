@@ -41,12 +41,12 @@ using UnityEngine;
 		private QualitySandStorm qSandstorm;
 		private QualityShader qShader;
 		private TerrainMeshResolution qTerrain;
-		private int maxOppenents;
+		private int maxOpponents;
 
 		private GameSettings() {
-			TextAsset textx =  UnityEngine.Resources.Load<TextAsset>("DataSettings");
+			TextAsset dataSettingsAsset =  UnityEngine.Resources.Load<TextAsset>("DataSettings");
 			System.Xml.Serialization.XmlSerializer _ser = new System.Xml.Serialization.XmlSerializer(typeof(DataSettings));
-			dataSettings = _ser.Deserialize(new System.IO.StringReader(textx.text)) as DataSettings;
+			dataSettings = _ser.Deserialize(new System.IO.StringReader(dataSettingsAsset.text)) as DataSettings;
 			lastEvent = LastEvent.Menu;
 			SetupQuality();
 		}
@@ -84,7 +84,7 @@ using UnityEngine;
 				return _numberOfDrivers;
 			}
 			set {
-				_numberOfDrivers = (value <= maxOppenents + 1) ? value : maxOppenents + 1;
+				_numberOfDrivers = (value <= maxOpponents + 1) ? value : maxOpponents + 1;
 			}
 		}
 		
@@ -215,7 +215,7 @@ using UnityEngine;
 		}
 
 		public int MaxOpponents{
-			get{ return maxOppenents; }
+			get{ return maxOpponents; }
 		}
 
 		public void SetupQuality(){
@@ -225,12 +225,12 @@ using UnityEngine;
 			qShader = QualityShader.QS_Full;
 			qTerrain = TerrainMeshResolution.Full;
 			// Default 5 opponent, this should be stable enough for most GFX cards.
-			maxOppenents = 5;
+			maxOpponents = 5;
 			// For players with 2-3 core CPUs, limit the number of opponents from 5 to 3.
 			// Leaving 2 free cores for the systems.
 			// This is mainly off to make the game playable on most laptops and such.
 			if(SystemInfo.processorCount < 4){
-				maxOppenents = 3;
+				maxOpponents = 3;
 			}
 
 			switch(PlayerProfile.Instance.Quality){
@@ -262,7 +262,7 @@ using UnityEngine;
 			UnityEngine.Debug.Log("Quality for Sandstrom: " + qSandstorm.ToString());
 			UnityEngine.Debug.Log("Quality for Shader: " + qShader.ToString());
 			UnityEngine.Debug.Log("Quality for Terrain: " + qTerrain.ToString());
-			UnityEngine.Debug.Log("Number of Opponents: " + maxOppenents);
+			UnityEngine.Debug.Log("Number of Opponents: " + maxOpponents);
 		}
 
 

@@ -34,7 +34,7 @@ public class TerrainManager : MonoBehaviour {
         int numVertices = fromMesh.vertexCount;
         BoneWeight[] mergedBoneWeights = fromMesh.boneWeights.Length == numVertices ? new BoneWeight[numVertices * numInstances] : null;
         Color[] mergedColors = fromMesh.colors.Length == numVertices ? new Color[numVertices * numInstances] : null;
-        Color32[] megedColors32 = fromMesh.colors32.Length == numVertices ? new Color32[numVertices * numInstances] : null;
+        Color32[] mergedColors32 = fromMesh.colors32.Length == numVertices ? new Color32[numVertices * numInstances] : null;
         Vector3[] mergedNormals = fromMesh.normals.Length == numVertices ? new Vector3[numVertices * numInstances] : null;
         Vector4[] mergedTangents = fromMesh.tangents.Length == numVertices ? new Vector4[numVertices * numInstances] : null;
         Vector2[] mergedUVs = fromMesh.uv.Length == numVertices ? new Vector2[numVertices * numInstances] : null;
@@ -57,8 +57,8 @@ public class TerrainManager : MonoBehaviour {
                 if (mergedColors != null)
                     mergedColors[index] = fromMesh.colors[j];
 
-                if (megedColors32 != null)
-                    megedColors32[index] = fromMesh.colors32[j];
+                if (mergedColors32 != null)
+                    mergedColors32[index] = fromMesh.colors32[j];
 
                 if (mergedNormals != null)
                     mergedNormals[index] = fromMesh.normals[j];
@@ -103,8 +103,8 @@ public class TerrainManager : MonoBehaviour {
         if (mergedColors != null)
             mesh.colors = mergedColors;
 
-        if (megedColors32 != null)
-            mesh.colors32 = megedColors32;
+        if (mergedColors32 != null)
+            mesh.colors32 = mergedColors32;
 
         if (mergedNormals != null)
             mesh.normals = mergedNormals;
@@ -204,22 +204,22 @@ public class TerrainManager : MonoBehaviour {
 	{
 		float timer = Time.realtimeSinceStartup;
 		// Create the slices
-        TreeSlice[] slices = new TreeSlice[16];
-        float size_w = 1.0f / 4.0f;
-        float size_h = 1.0f / 4.0f;
-        float hight = 0;
+        TreeSlice[] slices = new TreeSlice[NUM_SLICE * NUM_SLICE];
+        float size_w = 1.0f / NUM_SLICE;
+        float size_h = 1.0f / NUM_SLICE;
+        float height = 0;
 
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < NUM_SLICE; i++)
         {
             float width = 0.0f;
-            for (int j = 0; j < 4; j++)
+            for (int j = 0; j < NUM_SLICE; j++)
             {
-                slices[i * 4 + j].rc = new Rect(width, hight, size_w, size_h);
-                slices[i * 4 + j].trees = new Dictionary<int, List<Matrix4x4>>();
+                slices[i * NUM_SLICE + j].rc = new Rect(width, height, size_w, size_h);
+                slices[i * NUM_SLICE + j].trees = new Dictionary<int, List<Matrix4x4>>();
                 width += size_w;
             }
-            hight += size_h;
+            height += size_h;
         }
 		
 		
@@ -228,7 +228,7 @@ public class TerrainManager : MonoBehaviour {
 			float x =  instance.position.x;
 			float y =  instance.position.z;
 			
-			for (int k = 0; k < 16; k++)
+			for (int k = 0; k < NUM_SLICE * NUM_SLICE; k++)
 			{
 				float r_min_x = slices[k].rc.min.x;
 			    float r_min_y = slices[k].rc.min.y;
@@ -323,9 +323,9 @@ public class TerrainManager : MonoBehaviour {
 
                     foreach (int key in slices[u].trees.Keys)
                     {
-                        CapsuleCollider orginal_collider = terrainData.treePrototypes[key].prefab.GetComponent<CapsuleCollider>();
+                        CapsuleCollider original_collider = terrainData.treePrototypes[key].prefab.GetComponent<CapsuleCollider>();
                         List<Matrix4x4> treeTransforms = null;
-                        if (orginal_collider && slices[u].trees.TryGetValue(key, out treeTransforms))
+                        if (original_collider && slices[u].trees.TryGetValue(key, out treeTransforms))
                         {
                             foreach (Matrix4x4 mat in treeTransforms)
                             {
@@ -335,10 +335,10 @@ public class TerrainManager : MonoBehaviour {
                                 Vector4 pos = mat.GetColumn(3);
                                 colliderGO.transform.localPosition = new Vector3(pos.x, pos.y, pos.z);
                                 CapsuleCollider collider = (CapsuleCollider)colliderGO.AddComponent("CapsuleCollider");
-                                collider.center = orginal_collider.center;
-                                collider.direction = orginal_collider.direction;
-                                collider.height = orginal_collider.height;
-                                collider.radius = orginal_collider.radius;
+                                collider.center = original_collider.center;
+                                collider.direction = original_collider.direction;
+                                collider.height = original_collider.height;
+                                collider.radius = original_collider.radius;
                             }
                         }
                     }
@@ -367,7 +367,7 @@ public class TerrainManager : MonoBehaviour {
 			{
 				TerrainData td = ref_terrain.terrainData;
 				
-				terrains = new GameObject[9];
+				terrains = new GameObject[NUM_TERRAINS * NUM_TERRAINS];
 				
 				float zpos = -referenceSize.y * NUM_TERRAINS * 0.5f;
 				
@@ -455,7 +455,7 @@ public class TerrainManager : MonoBehaviour {
 				td.treeInstances = new TreeInstance[0];
 				td.treePrototypes = new TreePrototype[0];
 						
-				terrains = new GameObject[9];
+				terrains = new GameObject[NUM_TERRAINS * NUM_TERRAINS];
 				
 				float zpos = -referenceSize.y * NUM_TERRAINS * 0.5f;
 				

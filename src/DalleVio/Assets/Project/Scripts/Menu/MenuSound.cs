@@ -14,8 +14,8 @@ public class MenuSound : MonoBehaviour
         this.GUIEvent = SoundManager.Instance.GetEvent("event:/GUI");
         if (this.GUIEvent != null)
         {
-            FMOD.Studio.ATTRIBUTES_3D ambience = FMOD.Studio.UnityUtil.to3DAttributes(Camera.main.gameObject);
-            this.GUIEvent.set3DAttributes(ambience);
+            FMOD.Studio.ATTRIBUTES_3D attributes = FMOD.Studio.UnityUtil.to3DAttributes(Camera.main.gameObject);
+            this.GUIEvent.set3DAttributes(attributes);
             FMOD.Studio.ParameterInstance param = null;
             this.GUIEvent.getParameter("GUI_Event", out param);
 
@@ -29,8 +29,8 @@ public class MenuSound : MonoBehaviour
     {
         if (this.GUIEvent != null)
         {
-            FMOD.Studio.ATTRIBUTES_3D ambience = FMOD.Studio.UnityUtil.to3DAttributes(Camera.main.gameObject);
-            this.GUIEvent.set3DAttributes(ambience);
+            FMOD.Studio.ATTRIBUTES_3D attributes = FMOD.Studio.UnityUtil.to3DAttributes(Camera.main.gameObject);
+            this.GUIEvent.set3DAttributes(attributes);
         }
     }
 
