@@ -63,7 +63,7 @@ public class RaceTests
         return Enumerable.Range(0, 3).All(i => Play.Find("ResultsRow" + row + "/Star" + (i + 1)).activeSelf == i < count);
     }
 
-    // --- the jobs ---
+    // --- each mode played to its results ---
 
     [Fact]
     public void CareerRacePaysTheRewardKeepsTheStarsUnlocksTheNextEventAndRestartsForTheEntryFee()

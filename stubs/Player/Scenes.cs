@@ -15,8 +15,7 @@ public static partial class Scenes
         PlayerLoop.RegisterScene("LoadingScene", LoadingScene);
         foreach (VehicleInfo car in GameSettings.Instance.AllVehicle)
         {
-            VehicleInfo info = car;
-            PlayerLoop.RegisterPrefab(info.Id, () => Vehicle(info));
+            PlayerLoop.RegisterPrefab(car.Id, () => Vehicle(car));
         }
         RegisterRace();
     }
@@ -203,7 +202,7 @@ public static partial class Scenes
         q.DifficultyText = Add<Text>("DifficultyText value", q.DifficultyHolder.transform);
         q.OpponentsHolder = Make("OpponentsHolder", quick.transform);
         q.OpponentText = Add<Text>("OpponentText value", q.OpponentsHolder.transform);
-        Fill(quick.GetComponent<QuickRace>(), 7);
+        Fill(q, 7);
 
         GameObject garage = Make("GarageMenu", root.transform, typeof(Garage));
         Garage g = garage.GetComponent<Garage>();

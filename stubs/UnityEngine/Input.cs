@@ -30,7 +30,7 @@ public static class Input
     public static Touch[] touches = new Touch[0];
     public static Vector3 mousePosition;
     // gravity in the screen's axes; by default the device is held upright in landscape, as while racing
-    public static Vector3 acceleration = new Vector3(0f, -1f, 0f);
+    public static Vector3 acceleration = Vector3.down;
 
     public static int touchCount { get { return touches.Length; } }
     public static Touch GetTouch(int index) { return touches[index]; }
@@ -59,6 +59,6 @@ public static class Input
         up.Clear();
         touches = new Touch[0];
         mousePosition = Vector3.zero;
-        acceleration = new Vector3(0f, -1f, 0f);
+        acceleration = Vector3.down;
     }
 }

@@ -50,14 +50,14 @@ public class Object
     public static Object Instantiate(Object original)
     {
         if (original is GameObject go) return Cloner.Clone(go, null, null);
-        if (original is Component c) return Cloner.Clone(c.gameObject, null, null).Clones(c);
+        if (original is Component c) return Cloner.Clone(c.gameObject, null, null).CloneOf(c);
         return original.CloneAsset();
     }
 
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
     {
         if (original is GameObject go) return Cloner.Clone(go, position, rotation);
-        if (original is Component c) return Cloner.Clone(c.gameObject, position, rotation).Clones(c);
+        if (original is Component c) return Cloner.Clone(c.gameObject, position, rotation).CloneOf(c);
         return original.CloneAsset();
     }
 
@@ -110,7 +110,7 @@ static class Cloner
 {
     class Map : Dictionary<Object, Object>
     {
-        public Object Clones(Object o) { return o != null && TryGetValue(o, out Object c) ? c : o; }
+        public Object CloneOf(Object o) { return o != null && TryGetValue(o, out Object c) ? c : o; }
     }
 
     public static GameObject Clone(GameObject original, Vector3? position, Quaternion? rotation)
@@ -129,9 +129,9 @@ static class Cloner
         return root;
     }
 
-    public static Object Clones(this GameObject clone, Object original)
+    public static Object CloneOf(this GameObject clone, Object original)
     {
-        return ((Map)clone.lastClone).Clones(original);
+        return ((Map)clone.lastClone).CloneOf(original);
     }
 
     static GameObject CloneObjects(GameObject original, Map map, List<KeyValuePair<Component, Component>> pairs)
@@ -193,7 +193,7 @@ static class Cloner
     static object CopyValue(object value, Map map, bool allFields)
     {
         if (value == null || value is string || value.GetType().IsValueType) return value;
-        if (value is Object o) return map.Clones(o);
+        if (value is Object o) return map.CloneOf(o);
         if (value is Array a)
         {
             Array copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);

@@ -80,11 +80,11 @@ public class Rigidbody : Component
         set { m_Inertia = value; inertiaSet = true; }
     }
 
-    void Add(Vector3 v, ForceMode mode, int torque)
+    void Add(Vector3 v, ForceMode mode, int firstSlot)
     {
         if (v == Vector3.zero) return;
         sleeping = false;
-        added[torque + Math.Min((int)mode, 3)] += v;
+        added[firstSlot + Math.Min((int)mode, 3)] += v;
     }
 
     public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => Add(force, mode, 0);
@@ -164,7 +164,7 @@ public class Rigidbody : Component
         Vector3 com = centerOfMass, c = t.position + rot * com + v * dt;
         if (wm * dt > 0f)
         {
-            Quaternion q = Quaternion.AngleAxis(wm * dt * 57.29578f, w / wm) * rot;
+            Quaternion q = Quaternion.AngleAxis(wm * dt * Mathf.Rad2Deg, w / wm) * rot;
             float n = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
             t.rotation = rot = n > 0f ? new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n) : rot;
         }

@@ -28,11 +28,11 @@ public class CheckPoint : MonoBehaviour
 		}
 	}
 
-	public void ParticlesEnabled(bool enabled)
+	public void ParticlesEnabled(bool active)
 	{
 		for (int i = 0; i < particles.Length; i++)
 		{
-			particles[i].gameObject.SetActive(enabled);
+			particles[i].gameObject.SetActive(active);
 		}
 	}
 

@@ -165,7 +165,7 @@ public abstract class Driver : MonoBehaviour
 
 	// In track lengths: laps done, plus the way from the first checkpoint over the checkpoints passed
 	// and toward the next one.
-	protected void CalculateDistaceTraveled()
+	protected void CalculateDistanceTraveled()
 	{
 		if (LastCheckpointIndex < 0 || prevTarget == null || Target == null)
 		{

@@ -105,7 +105,7 @@ public class DriverAI : Driver
 		agent.transform.name = name + "'s navigator";
 		collector = GameLogic.Instance.transform.GetComponent<GameModeCollector>();
 		driveMode = 0;
-		if (spline != null && spline != null)
+		if (spline != null)
 		{
 			driveMode = 1;
 		}
@@ -787,7 +787,7 @@ public class DriverAI : Driver
 			{
 				if (!KnockedOut && isRacing)
 				{
-					CalculateDistaceTraveled();
+					CalculateDistanceTraveled();
 				}
 			}
 		}

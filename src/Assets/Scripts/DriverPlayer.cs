@@ -81,7 +81,7 @@ public class DriverPlayer : Driver
 					StepSplineTravel();
 					if (isRacing && !KnockedOut)
 					{
-						CalculateDistaceTraveled();
+						CalculateDistanceTraveled();
 					}
 				}
 			}

@@ -5,7 +5,7 @@ using FMOD.Studio;
 
 public class VoiceEmitter : MonoBehaviour {
 
-	EventInstance GUIEvent;
+	EventInstance VoiceEvent;
 	
 	public void PlayEvent(eVoices value, float lag = 0.1f)
 	{
@@ -15,27 +15,27 @@ public class VoiceEmitter : MonoBehaviour {
 	IEnumerator Play(eVoices value, float lag)
 	{
 		yield return new WaitForSeconds(lag);
-        if(GUIEvent != null)
-            GUIEvent.release();
-        GUIEvent = SoundManager.Instance.GetEvent("event:/VoiceOver");
-		if(GUIEvent != null)
+        if(VoiceEvent != null)
+            VoiceEvent.release();
+        VoiceEvent = SoundManager.Instance.GetEvent("event:/VoiceOver");
+		if(VoiceEvent != null)
 		{
 			FMOD.Studio.ATTRIBUTES_3D atr = FMOD.Studio.UnityUtil.to3DAttributes(Camera.main.gameObject);
-			GUIEvent.set3DAttributes(atr);
+			VoiceEvent.set3DAttributes(atr);
 			ParameterInstance pi = null;
-			GUIEvent.getParameter("Voice", out pi);
+			VoiceEvent.getParameter("Voice", out pi);
 			pi.setValue((float)value + 0.5f);
-			GUIEvent.setVolume(PlayerProfile.Instance.VoiceVolume);
-			GUIEvent.start();
+			VoiceEvent.setVolume(PlayerProfile.Instance.VoiceVolume);
+			VoiceEvent.start();
 		}
 	}
 	
 	// Update is called once per frame
 	void Update () {
-		if(GUIEvent != null)
+		if(VoiceEvent != null)
 		{
 			FMOD.Studio.ATTRIBUTES_3D atr = FMOD.Studio.UnityUtil.to3DAttributes(Camera.main.gameObject);
-			GUIEvent.set3DAttributes(atr);
+			VoiceEvent.set3DAttributes(atr);
 		}
 	}
 }
